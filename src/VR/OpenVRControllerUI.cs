@@ -326,7 +326,7 @@ namespace RobotStudio.UI.Graphics.VR
         /// </summary>
         void ClearDrawing_Click(object sender, RoutedEventArgs e)
         {
-            this.VrDrawingMode.Clear();
+            VrDrawingMode.Clear();
         }
     }
 }

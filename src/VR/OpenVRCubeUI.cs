@@ -7,9 +7,9 @@
  * mouse down, up and hover events, with a face index and 0..1 face coordinates, to the UI. It
  * returns true while the pointer is on a face.
  */
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.Stations.Forms;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.Graphics;
 using System;

@@ -6,9 +6,9 @@
  */
 using RobotStudio.API.Internal;
 using System.Collections.Generic;
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.Stations.Forms;
 using RobotStudio.Services.Graphics;
 
 namespace RobotStudio.UI.Graphics.VR

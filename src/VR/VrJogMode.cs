@@ -7,11 +7,11 @@
  */
 using RobotStudio.API.Internal;
 using System.Threading.Tasks;
-using DRAVEVIO.Robotics.Math;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Project;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Stations;
+using static ABB.Robotics.RobotStudio.Project;
 using RobotStudio.Services.Graphics;
-using QualeLia.AdditionalTools;
+using RobotStudio.Services.Kinematics;
 
 namespace RobotStudio.UI.Graphics.VR
 {

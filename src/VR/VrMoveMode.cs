@@ -2,7 +2,7 @@ using RobotStudio.Services.Graphics;
 using ABB.Robotics.Math;
 using RobotStudio.API.Internal;
 using ABB.Robotics.RobotStudio.Stations;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 
 namespace RobotStudio.UI.Graphics.VR
 {

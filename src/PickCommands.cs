@@ -1,0 +1,7 @@
+using System;
+using System.Collections.Generic;
+
+namespace RobotStudio.UI.Graphics
+{
+    static class PickCommands { internal static void Register() { } }
+}

@@ -313,8 +313,8 @@ namespace RobotStudio.UI.Graphics
           Frame frame = activeStation?.Frames.FirstOrDefault<Frame>((Frame f) => f.Name == "VR");
           if (frame != null)
           {
-            gc.LookAt = gc.LookFrom + frame.Transform.Matrix.GetAxisVector(Axis.X);
             gc.LookFrom = new Vector3(frame.Transform.X, frame.Transform.Y, 0.0);
+            gc.LookAt = gc.LookFrom + frame.Transform.Matrix.GetAxisVector(Axis.X);
           }
           else
           {

@@ -71,7 +71,7 @@ namespace RobotStudio.UI.Graphics
 						if(g != null && ABBInternal.StationLogic.ObjectServices.HasGeometry(g))
 						{
 							g.DeleteGeometry();
-                            Logger.AddMessage(new LogMessage(string.Format(GraphicCommandsResource.LOGGER_GEOMETRY_REMOVED,g.ToString())));
+                            Logger.AddMessage(new LogMessage(string.Concat(GraphicCommandsResource.LOGGER_GEOMETRY_REMOVED,g.ToString())));
 						}
                     }                    
                     break;

@@ -51,7 +51,9 @@ static class Program
         ProjectObject o;
         if (_named.TryGetValue(name, out o))
             return o;
-        return _station?.Descendants().FirstOrDefault(x => x.Name == name);
+        int f = name.LastIndexOf(".f");    // NAME.fN: face N (+X, -X, +Y, -Y, +Z, -Z) of a part's first body
+        return _station?.Descendants().FirstOrDefault(x => x.Name == name)
+            ?? (f > 0 && Find(name.Substring(0, f)) is Part p ? p.Bodies[0].Shells[0].Faces[int.Parse(name.Substring(f + 2))] : null);
     }
 
     static T Add<T>(T o, string name) where T : ProjectObject
@@ -207,6 +209,11 @@ static class Program
                 var gc = GraphicControl.ActiveGraphicControl;
                 var b = gc.Buttons.First(x => x.Id == a[1]);
                 if (a[2] == "click") gc.ClickButton(b); else gc.TrackButton(b);
+                if (a[2] != "click")
+                    Console.WriteLine("screen tip: " + ABBInternal.StudioAppFramework.ScreenTipManager.Shown?.TrackedControl.Id + " at " + ABBInternal.StudioAppFramework.ScreenTipManager.Shown?.Location);
+                break;
+            case "menu":
+                Console.WriteLine(a[1] + ": " + string.Join(" ", CommandBarPopup.FromID(a[1]).Controls.Select(c => c.Id)));
                 break;
             case "dialog":
                 var timer = new Timer { Interval = a.Length > 2 ? int.Parse(a[2]) : 300 };
@@ -230,12 +237,31 @@ static class Program
                 view.RaiseDrag(a[1], new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.None));
                 PrintGraphics(view.TemporaryGraphics);
                 break;
+            case "window":
+                UIEnvironment.Windows.Add(new Window { Id = a[1] });
+                break;
+            case "wait":
+                for (var end = DateTime.Now.AddMilliseconds(int.Parse(a[1])); DateTime.Now < end; System.Threading.Thread.Sleep(10))
+                    Application.DoEvents();
+                break;
+            case "ui":
+                Console.WriteLine("selected: " + string.Join(", ", Selection.SelectedObjects.Select(o => o + (o is ProjectObject po && po.Parent != null ? " in " + po.Parent : ""))));
+                Console.WriteLine("window: " + Window.ActiveWindow?.Id + "; options page: " + UIEnvironment.ApplicationMenu.OpenOptionsPage + "; tool: " + ToolControlManager.FindToolHost("ObjectBrowser").ActiveTool?.GetType().Name
+                    + "; tabs: " + string.Join(" ", UIEnvironment.VisibleRibbonContextualTabs.Select(t => t.RibbonTabs[0].Name)) + "; active tab: " + UIEnvironment.ActiveRibbonTab?.Name);
+                foreach (StatusBarPane sp in UIEnvironment.StatusBar.Panes)
+                    Console.WriteLine("pane " + sp.Control.GetType().Name + " [" + string.Join(" ", ((sp.Control as ToolBarControl)?.CommandBar.Controls ?? new List<CommandBarControl>()).Select(c => c.Id))
+                        + "] on " + string.Join(" ", new[] { "Home", "Modeling", "Simulation", "Controller", "RAPID", "Add-Ins" }.Where(sp.IsVisibleOn)));
+                var v = GraphicControl.ActiveGraphicControl;
+                foreach (string n in "AdvancedLighting ShowFloor ShowUCSGrid ShowUCSFrame ShowCoordinateSystem ShowButtons AutoTransparency BackColor FloorSize StereoMode LookFrom LookAt".Split(' '))
+                    Console.Write(v == null ? "" : n + "=" + typeof(GraphicControl).GetProperty(n).GetValue(v) + " ");
+                Console.WriteLine(v == null ? "" : string.Join(" ", v.Buttons.Select(x => x.Id + (x.Enabled ? "+" : "-") + (x.Checked ? "*" : ""))));
+                break;
             case "graphics":
                 PrintGraphics(GraphicControl.ActiveGraphicControl.TemporaryGraphics);
                 PrintGraphics(_station.TemporaryGraphics);
                 break;
             case "show":
-                Show(a.Length > 1 ? Find(a[1]) : null);
+                Show(a.Length > 1 ? Find(string.Join(" ", a.Skip(1))) : null);
                 break;
             case "vr":
                 var session = new OpenVrSession();

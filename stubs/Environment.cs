@@ -104,6 +104,13 @@ namespace ABB.Robotics.RobotStudio.Environment
     {
         public static CommandBarPopup FromID(string id) => FromID<CommandBarPopup>(id);
         public CommandBarControlCollection Controls { get; } = new CommandBarControlCollection();
+
+        // The host's ribbon defines the stereo menu with its items.
+        static CommandBarPopup()
+        {
+            foreach (string id in new[] { "StereoModeOff", "StereoModeVR", "StereoModeOculusRift", "StereoModeOpenVR", "StereoModeSideBySide" })
+                FromID("MenuStereoMode").Controls.Add(CommandBarButton.FromID(id));
+        }
         public event EventHandler UpdateContent;
         internal void RaiseUpdateContent() { UpdateContent?.Invoke(this, EventArgs.Empty); }
     }

@@ -141,6 +141,8 @@ namespace ABBInternal.StudioAppFramework
     public class ScreenTipManager
     {
         public ScreenTipManager(Control parent) { ParentControl = parent; }
+        /// <summary>Host side: the manager whose tip is on screen (it tracks a control), or null.</summary>
+        public static ScreenTipManager Shown { get; private set; }
         public Control ParentControl { get; private set; }
         public Point Location { get; set; }
         public CommandBarControl TrackedControl { get; private set; }
@@ -150,6 +152,7 @@ namespace ABBInternal.StudioAppFramework
         public void SetTrackedControl(CommandBarControl control)
         {
             TrackedControl = control;
+            Shown = control != null ? this : Shown == this ? null : Shown;
             DisabledReason = (control as CommandBarButton)?.RaiseTrack();
         }
     }

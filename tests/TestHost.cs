@@ -57,6 +57,18 @@ namespace GraphicCommands.Tests
             return enabled;
         }
 
+        /// <summary>Answers the next modal dialog after it has opened, as a person would.</summary>
+        internal static void AnswerNextDialog(System.Windows.Forms.DialogResult result)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last(f => f.Modal).DialogResult = result;
+            };
+            timer.Start();
+        }
+
         internal static bool Checked(string id)
         {
             bool enabled, check;

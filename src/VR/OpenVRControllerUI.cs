@@ -328,5 +328,11 @@ namespace RobotStudio.UI.Graphics.VR
         {
             VrDrawingMode.Clear();
         }
+
+        /// <summary>A button of ApiCmdButtons executes its item's command id.</summary>
+        void ApiCmdButton_Click(object sender, RoutedEventArgs e)
+        {
+            ABB.Robotics.RobotStudio.Environment.CommandBarButton.FromID(((VrButtonViewModel)((FrameworkElement)sender).DataContext).Id).Execute();
+        }
     }
 }

@@ -257,6 +257,9 @@ static class Program
                 if (ses.RightController.HapticPulses > pulses)
                     Console.WriteLine("haptic pulse");
                 break;
+            case "vrclear":
+                typeof(GraphicWindow).Assembly.GetType("RobotStudio.UI.Graphics.VR.VrDrawingMode").GetMethod("Clear").Invoke(null, null);
+                break;
             default:
                 Console.WriteLine("unknown line");
                 break;
@@ -296,5 +299,8 @@ static class Program
         }
         if (o is Mechanism m)
             Console.WriteLine("  joints = " + string.Join(" ", m.GetJointValues().Select(j => j.ToString("0.000"))));
+        if (o is SmartComponent sc)
+            foreach (IOSignal s in sc.IOSignals)
+                Console.WriteLine("  signal " + s.Name + " = " + s.Value);
     }
 }

@@ -93,7 +93,7 @@ namespace RobotStudio.Services.Graphics
 
 namespace RobotStudio.Services.Kinematics
 {
-    /// <summary>Inverse kinematics of a robot's active tool (its flange without one), by damped least squares.</summary>
+    /// <summary>Inverse kinematics of a robot's active tool (its flange without one), by damped least squares; throws when the target is out of reach.</summary>
     public class CKT_KinSolver
     {
         readonly Mechanism _mech;
@@ -149,8 +149,7 @@ namespace RobotStudio.Services.Kinematics
                 for (int j = 0; j < n; j++)
                     q[j] = Math.Max(lo[j], Math.Min(hi[j], q[j] + step[j]));
             }
-            error = true;
-            return q;
+            throw new InvalidOperationException("No joint values reach the target");
         }
 
         static double[] Solve(double[,] A, int n)

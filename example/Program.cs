@@ -215,9 +215,21 @@ static class Program
                     timer.Stop();
                     var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
                     if (f != null)
-                        f.DialogResult = a[1] == "ok" ? DialogResult.OK : DialogResult.Cancel;
+                        try { Input(f, a.Skip(3).ToArray()); }
+                        finally { f.DialogResult = a[1] == "ok" ? DialogResult.OK : DialogResult.Cancel; }
                 };
                 timer.Start();
+                break;
+            case "input":
+                var active = ToolControlManager.FindToolHost("ObjectBrowser").ActiveTool;
+                Input(active, a.Skip(1).ToArray());
+                Console.WriteLine(active.GetType().Name + ": " + string.Join(", ", Inputs(active).Select((c, i) => i + " " + c.GetType().Name + " " + (c is NumericUpDown n ? n.Value.ToString() : c is CheckBox k ? k.Checked.ToString() : c.Text))));
+                break;
+            case "menu":
+                var items = CommandBarButtonGroup.FromID(a[1]).Display();
+                if (a.Length > 2 && items[int.Parse(a[2]) - 1].Item4)
+                    CommandBarButtonGroup.FromID(a[1]).Execute(items[int.Parse(a[2]) - 1].Item2);
+                Console.WriteLine(a[1] + ": " + string.Join(", ", items.Select(i => i.Item1 + (i.Item4 ? "" : " (disabled)"))));
                 break;
             case "rightclick":
                 GraphicControl.ActiveGraphicControl.RaiseMouseUp(new MouseEventArgs(MouseButtons.Right, 1, int.Parse(a[1]), int.Parse(a[2]), 0));
@@ -268,6 +280,24 @@ static class Program
         bool enabled, check;
         ABBInternal.EnvironmentAPI.EventDispatcher.RaiseUpdateUI(CommandBarButton.FromID(id), out enabled, out check);
         return new UpdateCommandUIEventArgs(id) { Enabled = enabled, Checked = check };
+    }
+
+    static IEnumerable<Control> Inputs(Control c) => c.Controls.Cast<Control>().SelectMany(k =>
+        k is TextBoxBase || k is UpDownBase || k is ButtonBase || k is ListBox || k.GetType() == typeof(Panel) ? new[] { k } : Inputs(k));
+
+    /// <summary>Sets controls of a tool or dialog as a person would: KEY (index or type name) VALUE pairs.</summary>
+    static void Input(Control root, string[] a)
+    {
+        for (int i = 0; i + 1 < a.Length; i += 2)
+        {
+            Control c = int.TryParse(a[i], out int n) ? Inputs(root).ElementAt(n) : Inputs(root).First(k => k.GetType().Name == a[i]);
+            if (c is NumericUpDown nu) nu.Value = (decimal)D(a[i + 1]);
+            else if (c is CheckBox cb) cb.Checked = bool.Parse(a[i + 1]);
+            else if (c is ListBox lb) lb.SelectedIndex = int.Parse(a[i + 1]);
+            else if (c is Button b) b.PerformClick();
+            else if (c is Panel) c.BackColor = System.Drawing.Color.FromName(a[i + 1]);
+            else c.Text = a[i + 1].Replace('_', ' ');
+        }
     }
 
     static void PrintGraphics(TemporaryGraphicCollection g)

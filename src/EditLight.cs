@@ -25,7 +25,6 @@ namespace RobotStudio.UI.Graphics
 
         private void InitializeComponent()
         {
-            Text = _light.Name;
             _color = new Button { Text = "Color", BackColor = _light.Color, Location = new Point(8, 8) };
             _color.Click += new EventHandler(color_Click);
             Controls.Add(_color);

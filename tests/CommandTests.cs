@@ -336,12 +336,14 @@ namespace GraphicCommands.Tests
         {
             NewStation();
             View.BackColor = Color.Red;
-            AnswerNextDialog(DialogResult.Cancel);
+            // the plain panel of the colour dialog holds the colour it returns
+            Action<Form> blue = f => All(f).First(k => k.GetType() == typeof(Panel)).BackColor = Color.Blue;
+            Answer(DialogResult.Cancel, blue);
             Execute("ViewBackgroundColor");
             Assert.Equal(Color.Red, View.BackColor);
-            AnswerNextDialog(DialogResult.OK);
+            Answer(DialogResult.OK, blue);
             Execute("ViewBackgroundColor");
-            Assert.Equal(new ColorDialog().Color, View.BackColor);
+            Assert.Equal(Color.Blue.ToArgb(), View.BackColor.ToArgb());
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
@@ -57,14 +60,18 @@ namespace GraphicCommands.Tests
             return enabled;
         }
 
-        /// <summary>Answers the next modal dialog after it has opened, as a person would.</summary>
-        internal static void AnswerNextDialog(System.Windows.Forms.DialogResult result)
+        internal static List<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k))).ToList();
+
+        /// <summary>Answers the next modal dialog after acting in it, as a person would.</summary>
+        internal static void Answer(DialogResult result, Action<Form> act = null)
         {
-            var timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += delegate
             {
                 timer.Stop();
-                System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last(f => f.Modal).DialogResult = result;
+                Form f = Application.OpenForms.Cast<Form>().Last(x => x.Modal);
+                try { act?.Invoke(f); }
+                finally { f.DialogResult = result; }
             };
             timer.Start();
         }

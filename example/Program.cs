@@ -237,6 +237,16 @@ static class Program
             case "show":
                 Show(a.Length > 1 ? Find(a[1]) : null);
                 break;
+            case "panes":
+                Console.WriteLine("status bar: " + string.Join(" | ", UIEnvironment.StatusBar.Panes.Select(p => p.Control.Text)));
+                break;
+            case "texcoords":
+                var shape = (IGfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition((Part)Find(a[1]))).GfxPart.Shape;
+                if (a.Length > 4)
+                    shape.TransformTexCoords(-1, GfxTexCoordOp.Scale, float.Parse(a[3]), float.Parse(a[4]));
+                var uv = TexCoords(shape);
+                Console.WriteLine("u " + uv.Min(t => t.u) + ".." + uv.Max(t => t.u) + ", v " + uv.Min(t => t.v) + ".." + uv.Max(t => t.v));
+                break;
             case "vr":
                 var session = new OpenVrSession();
                 VrEnvironment.Session = session;
@@ -268,6 +278,14 @@ static class Program
         bool enabled, check;
         ABBInternal.EnvironmentAPI.EventDispatcher.RaiseUpdateUI(CommandBarButton.FromID(id), out enabled, out check);
         return new UpdateCommandUIEventArgs(id) { Enabled = enabled, Checked = check };
+    }
+
+    /// <summary>The texture coordinates of every face of a shape (the renderer keeps them to itself).</summary>
+    static List<Vector2> TexCoords(object shape)
+    {
+        Func<object, string, object> field = (o, n) => o.GetType().GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
+        return ((IEnumerable)field(shape, "_bodies")).Cast<object>().SelectMany(b => ((IEnumerable)field(b, "Faces")).Cast<object>())
+            .SelectMany(f => (List<Vector2>)field(f, "TexCoords")).ToList();
     }
 
     static void PrintGraphics(TemporaryGraphicCollection g)

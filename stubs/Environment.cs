@@ -69,15 +69,23 @@ namespace ABB.Robotics.RobotStudio.Environment
         internal UpdateCommandUIEventArgs RaiseUpdate()
         {
             var e = new UpdateCommandUIEventArgs(Id);
-            UpdateCommandUI?.Invoke(this, e);
+            foreach (UpdateCommandUIEventHandler h in Routed(UpdateCommandUI))
+                h(this, e);
             return e;
+        }
+
+        /// <summary>A document window's handlers hear its commands only while it is the active document window.</summary>
+        static IEnumerable<Delegate> Routed(Delegate d)
+        {
+            return (d?.GetInvocationList() ?? new Delegate[0]).Where(h => !(h.Target is DocumentWindow w) || w == DocumentWindow.ActiveDocumentWindow).ToArray();
         }
 
         /// <summary>Runs the command when its update handlers say it is enabled.</summary>
         public void Execute()
         {
             if (RaiseUpdate().Enabled)
-                ExecuteCommand?.Invoke(this, new ExecuteCommandEventArgs(Id));
+                foreach (ExecuteCommandEventHandler h in Routed(ExecuteCommand))
+                    h(this, new ExecuteCommandEventArgs(Id));
         }
 
         public Task ExecuteAsync(ExecuteCommandReason reason)

@@ -67,9 +67,11 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
     public class TemporaryGraphic
     {
         readonly TemporaryGraphicCollection _owner;
+        Matrix4 _matrix;
         internal TemporaryGraphic(TemporaryGraphicCollection owner, string kind, Color color, params Vector3[] points)
         {
             _owner = owner;
+            _matrix = new Matrix4(points[0]);
             Kind = kind;
             Color = color;
             Points.AddRange(points);
@@ -80,7 +82,18 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         public string Text { get; set; }
         public bool Topmost { get; set; }
         public bool FixedSize { get; set; }
-        public Matrix4 Matrix { get; set; }
+
+        /// <summary>Where it is drawn: moving it moves its points.</summary>
+        public Matrix4 Matrix
+        {
+            get { return _matrix; }
+            set
+            {
+                for (int i = 0; i < Points.Count; i++)
+                    Points[i] += value.Translation - _matrix.Translation;
+                _matrix = value;
+            }
+        }
         public void Delete() { _owner.Items.Remove(this); }
         public void ContinueTrace(Vector3 point, Color color, bool b) { Points.Add(point); }
     }
@@ -91,7 +104,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
 
         TemporaryGraphic Add(string kind, Color color, params Vector3[] points)
         {
-            var g = new TemporaryGraphic(this, kind, color, points) { Matrix = new Matrix4(points[0]) };
+            var g = new TemporaryGraphic(this, kind, color, points);
             Items.Add(g);
             return g;
         }

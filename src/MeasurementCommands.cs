@@ -314,7 +314,7 @@ namespace RobotStudio.UI.Graphics
 							curmsg = new LogMessage(GraphicCommandsResource.MEASURE_THIRD_POINT);
 							Logger.AddMessage(curmsg);
 						}
-						else
+						else if(pick==3)
 						{
 							AddGfx(gc.DrawLine(points[0],points[2],2.0,Color.LightYellow),false);
 							Vector3 v1 = points[1] - points[0];
@@ -339,7 +339,7 @@ namespace RobotStudio.UI.Graphics
 							curmsg = new LogMessage(GraphicCommandsResource.MEASURE_THIRD_POINT);
 							Logger.AddMessage(curmsg);
 						}
-						else
+						else if(pick==3)
 						{
 							double rad;
 							Vector3 ctr,n;

@@ -49,6 +49,9 @@ static class Program
     static ProjectObject Find(string name)
     {
         ProjectObject o;
+        string[] n = name.Split('.'); // PART.body, PART.face0..5 (+X -X +Y -Y +Z -Z)
+        if (n.Length > 1 && Find(n[0]) is Part p)
+            return n[1] == "body" ? (ProjectObject)p.Bodies[0] : p.Bodies[0].Shells[0].Faces[int.Parse(n[1].Substring(4))];
         if (_named.TryGetValue(name, out o))
             return o;
         return _station?.Descendants().FirstOrDefault(x => x.Name == name);
@@ -157,6 +160,9 @@ static class Program
             case "collisionset":
                 _station.CollisionSets.Add(Add(new CollisionSet(), a[1]));
                 break;
+            case "camera":
+                _station.Cameras.Add(Add(new Camera { LookFrom = V(a, 2), LookAt = V(a, 5) }, a[1]));
+                break;
             case "markup":
                 _station.Markups.Add(Add(new Markup { Text = string.Join(" ", a.Skip(2)) }, a[1]));
                 break;
@@ -233,6 +239,15 @@ static class Program
             case "graphics":
                 PrintGraphics(GraphicControl.ActiveGraphicControl.TemporaryGraphics);
                 PrintGraphics(_station.TemporaryGraphics);
+                break;
+            case "boxselect":
+                UIEnvironment.HideNotificationArea();
+                ABBInternal.StationLogic.StationsHelper.NotifyBoxSelection();
+                Console.WriteLine("tip: " + UIEnvironment.NotificationText);
+                break;
+            case "look":
+                var cam = GraphicControl.ActiveGraphicControl;
+                Console.WriteLine("from " + cam.LookFrom + " at " + cam.LookAt + ", " + cam.Representation + ", " + cam.Projection + ", " + cam.Picker.SelectionMode + ", " + cam.Picker.FreehandMode + (cam.Cursor == Cursors.Default ? "" : ", ruler cursor"));
                 break;
             case "show":
                 Show(a.Length > 1 ? Find(a[1]) : null);

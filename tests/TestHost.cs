@@ -15,6 +15,9 @@ namespace GraphicCommands.Tests
     {
         static bool _started;
 
+        /// <summary>The host's FileClose fails (the user cancels it) while set.</summary>
+        internal static bool KeepProject;
+
         internal static Station NewStation()
         {
             foreach (Window w in UIEnvironment.Windows.ToList())
@@ -25,6 +28,8 @@ namespace GraphicCommands.Tests
             if (!_started)
             {
                 _started = true;
+                CommandBarButton.FromID("FileClose").UpdateCommandUI += (s, e) => e.Enabled = Project.ActiveProject != null;
+                CommandBarButton.FromID("FileClose").ExecuteCommand += (s, e) => { if (!KeepProject) Project.ActiveProject.Close(); };
                 Main.InitializeFree();
                 Main.InitializeFull();
             }

@@ -42,6 +42,7 @@ namespace ABB.Robotics.RobotStudio.Environment
         static readonly Dictionary<string, CommandBarControl> _all = new Dictionary<string, CommandBarControl>();
         public string Id { get; private set; }
         public Image Image { get; set; } = new Bitmap(16, 16);
+        public string Caption { get; set; }
 
         protected internal static T FromID<T>(string id) where T : CommandBarControl, new()
         {

@@ -216,6 +216,15 @@ namespace RobotStudio.API.Internal
 
         public bool HasTexCoords(int gfxId) => Faces(gfxId).Any(f => f.TexCoords.Count > 0);
 
+        /// <summary>Host side: how the renderer draws a face (reversed normals, angle of the last GenerateNormals, tex coords).</summary>
+        public void GetFace(int faceId, out bool normalsReversed, out float? normalsAngle, out Vector2[] texCoords)
+        {
+            Face f = Faces(faceId).Single();
+            normalsReversed = f.NormalsReversed;
+            normalsAngle = f.NormalsAngle;
+            texCoords = f.TexCoords.ToArray();
+        }
+
         // As of construction or the last Mesh.Rebuild.
         public MeshInfo GetMeshInfo()
         {
@@ -475,7 +484,13 @@ namespace RobotStudio.API.Internal
         public GraphicProjection Projection { get; set; }
         public double ScreenSizeThreshold { get; set; }
         public GraphicStereoMode StereoMode { get; set; }
-        public Control Control { get; } = new Panel();
+        public Control Control { get; } = new ViewControl();
+
+        public class ViewControl : Panel
+        {
+            /// <summary>Host side: a mouse button goes down in the view.</summary>
+            public void RaiseMouseDown(MouseEventArgs e) { OnMouseDown(e); }
+        }
 
         public void AddRenderList(object renderList) => _renderLists.Add(renderList);
 

@@ -67,7 +67,7 @@ namespace ABBInternal.GUISupport
         /// <summary>Shows the control in a modal dialog with OK and Cancel.</summary>
         public static DialogResult Show(IWin32Window owner, Control page)
         {
-            using (var form = new Form { Text = (page as IDialogPageBase)?.Caption ?? page.Text, AutoSize = true })
+            using (var form = new Form { Text = (page as IDialogPageBase)?.Caption ?? page.Text })
             {
                 var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
                 var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
@@ -78,8 +78,9 @@ namespace ABBInternal.GUISupport
                 form.Controls.Add(cancel);
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
+                // taken out before the dialog's handles are destroyed, so the caller still has a live page
+                form.FormClosed += (s, e) => form.Controls.Remove(page);
                 DialogResult r = form.ShowDialog(owner);
-                form.Controls.Remove(page);
                 return r;
             }
         }

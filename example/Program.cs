@@ -214,6 +214,9 @@ static class Program
                 {
                     timer.Stop();
                     var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+                    // the named controls of the dialog are clicked first
+                    foreach (Control c in a.Skip(3).SelectMany(n => f?.Controls.Find(n, true) ?? new Control[0]))
+                        if (c is CheckBox cb) cb.Checked = !cb.Checked; else if (c is RadioButton rb) rb.Checked = true; else ((Button)c).PerformClick();
                     if (f != null)
                         f.DialogResult = a[1] == "ok" ? DialogResult.OK : DialogResult.Cancel;
                 };
@@ -294,6 +297,9 @@ static class Program
             if (v != null && !(v is IEnumerable && !(v is string)) && p.Name != "Parent")
                 Console.WriteLine("  " + p.Name + " = " + v);
         }
+        if (o is Part pt && ((PartDef)StationsApiExtensionMethods.GetDefinition(pt)).GfxPart.Shape is IGfxGeoShape gs)
+            Console.WriteLine("  shape: back faces " + gs.GetMeshFlag(-1, MeshFlags.RenderBackFaces) + ", diffuse " + gs.GetEffect(-1, GfxMaterialFilter.Diffuse | GfxMaterialFilter.DiffuseAlpha)?.Diffuse
+                + ", texture coordinates " + gs.HasTexCoords(-1) + ", " + gs.GetMeshInfo().NumberOfVertices + " vertices");
         if (o is Mechanism m)
             Console.WriteLine("  joints = " + string.Join(" ", m.GetJointValues().Select(j => j.ToString("0.000"))));
     }

@@ -292,7 +292,7 @@ static class Program
                 Console.WriteLine("status bar: " + string.Join(" | ", UIEnvironment.StatusBar.Panes.Select(p => p.Control.Text)));
                 break;
             case "texcoords":
-                var shape = (IGfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition((Part)Find(a[1]))).GfxPart.Shape;
+                var shape = (GfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition((Part)Find(a[1]))).GfxPart.Shape;
                 if (a.Length > 4)
                     shape.TransformTexCoords(-1, GfxTexCoordOp.Scale, float.Parse(a[3]), float.Parse(a[4]));
                 var uv = TexCoords(shape);
@@ -342,9 +342,11 @@ static class Program
     {
         for (int i = 0; i + 1 < a.Length; i += 2)
         {
-            Control c = int.TryParse(a[i], out int n) ? Inputs(root).ElementAt(n) : Inputs(root).First(k => k.GetType().Name == a[i]);
+            Control c = int.TryParse(a[i], out int n) ? Inputs(root).ElementAt(n)
+                : root.Controls.Find(a[i], true).FirstOrDefault() ?? Inputs(root).First(k => k.GetType().Name == a[i]);
             if (c is NumericUpDown nu) nu.Value = (decimal)D(a[i + 1]);
             else if (c is CheckBox cb) cb.Checked = bool.Parse(a[i + 1]);
+            else if (c is RadioButton rb) rb.Checked = bool.Parse(a[i + 1]);
             else if (c is ListBox lb) lb.SelectedIndex = int.Parse(a[i + 1]);
             else if (c is Button b) b.PerformClick();
             else if (c is Panel) c.BackColor = System.Drawing.Color.FromName(a[i + 1]);
@@ -352,13 +354,12 @@ static class Program
         }
     }
 
-    /// <summary>The texture coordinates of every face of a shape (the renderer keeps them to itself).</summary>
-    static List<Vector2> TexCoords(object shape)
+    /// <summary>The texture coordinates of a one-box part's six faces (ids 2..7).</summary>
+    static List<Vector2> TexCoords(GfxGeoShape shape) => Enumerable.Range(2, 6).SelectMany(id =>
     {
-        Func<object, string, object> field = (o, n) => o.GetType().GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
-        return ((IEnumerable)field(shape, "_bodies")).Cast<object>().SelectMany(b => ((IEnumerable)field(b, "Faces")).Cast<object>())
-            .SelectMany(f => (List<Vector2>)field(f, "TexCoords")).ToList();
-    }
+        shape.GetFace(id, out bool reversed, out float? angle, out Vector2[] texCoords);
+        return texCoords;
+    }).ToList();
 
     static void PrintGraphics(TemporaryGraphicCollection g)
     {
@@ -384,6 +385,9 @@ static class Program
             if (v != null && !(v is IEnumerable && !(v is string)) && p.Name != "Parent")
                 Console.WriteLine("  " + p.Name + " = " + v);
         }
+        if (o is Part pt && ((PartDef)StationsApiExtensionMethods.GetDefinition(pt)).GfxPart.Shape is IGfxGeoShape gs)
+            Console.WriteLine("  shape: back faces " + gs.GetMeshFlag(-1, MeshFlags.RenderBackFaces) + ", diffuse " + gs.GetEffect(-1, GfxMaterialFilter.Diffuse | GfxMaterialFilter.DiffuseAlpha)?.Diffuse
+                + ", texture coordinates " + gs.HasTexCoords(-1) + ", " + gs.GetMeshInfo().NumberOfVertices + " vertices");
         if (o is Mechanism m)
             Console.WriteLine("  joints = " + string.Join(" ", m.GetJointValues().Select(j => j.ToString("0.000"))));
         if (o is SmartComponent sc)

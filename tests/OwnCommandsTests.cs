@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
@@ -17,7 +15,7 @@ namespace GraphicCommands.Tests
     public class OwnCommandsTests
     {
         static Part Box(Station station, string name) => TestHost.AddPart(station, name, new Vector3(0.2, 0.2, 0.2), new Vector3());
-        static IGfxGeoShape Shape(Part part) => (IGfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition(part)).GfxPart.Shape;
+        static GfxGeoShape Shape(Part part) => (GfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition(part)).GfxPart.Shape;
 
         static IEnumerable<string> Panes()
         {
@@ -187,12 +185,12 @@ namespace GraphicCommands.Tests
             Assert.False(TestHost.Checked("ShowWorkEnvelope"));
         }
 
-        static List<Vector2> TexCoords(Part part)
+        /// <summary>The texture coordinates of a one-box part's six faces (ids 2..7).</summary>
+        static IEnumerable<Vector2> TexCoords(Part part) => Enumerable.Range(2, 6).SelectMany(id =>
         {
-            Func<object, string, object> field = (o, n) => o.GetType().GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-            return ((IEnumerable)field(Shape(part), "_bodies")).Cast<object>().SelectMany(b => ((IEnumerable)field(b, "Faces")).Cast<object>())
-                .SelectMany(f => (List<Vector2>)field(f, "TexCoords")).ToList();
-        }
+            Shape(part).GetFace(id, out bool reversed, out float? angle, out Vector2[] texCoords);
+            return texCoords;
+        });
 
         [Fact]
         public void AdjustTextureNormalizes()

@@ -265,10 +265,10 @@ static class Program
                 Console.WriteLine("window: " + Window.ActiveWindow?.Id + "; options page: " + UIEnvironment.ApplicationMenu.OpenOptionsPage + "; tool: " + ToolControlManager.FindToolHost("ObjectBrowser").ActiveTool?.GetType().Name
                     + "; tabs: " + string.Join(" ", UIEnvironment.VisibleRibbonContextualTabs.Select(t => t.RibbonTabs[0].Name)) + "; active tab: " + UIEnvironment.ActiveRibbonTab?.Name);
                 foreach (StatusBarPane sp in UIEnvironment.StatusBar.Panes)
-                    Console.WriteLine("pane " + sp.Control.GetType().Name + " [" + string.Join(" ", ((sp.Control as ToolBarControl)?.CommandBar.Controls ?? new List<CommandBarControl>()).Select(c => c.Id))
+                    Console.WriteLine("pane " + sp.Control.GetType().Name + " '" + sp.Control.Text + "' [" + string.Join(" ", ((sp.Control as ToolBarControl)?.CommandBar.Controls ?? new List<CommandBarControl>()).Select(c => c.Id))
                         + "] on " + string.Join(" ", new[] { "Home", "Modeling", "Simulation", "Controller", "RAPID", "Add-Ins" }.Where(sp.IsVisibleOn)));
                 var v = GraphicControl.ActiveGraphicControl;
-                foreach (string n in "AdvancedLighting ShowFloor ShowUCSGrid ShowUCSFrame ShowCoordinateSystem ShowButtons AutoTransparency BackColor FloorSize StereoMode LookFrom LookAt".Split(' '))
+                foreach (string n in "AdvancedLighting ShowFloor ShowUCSGrid ShowUCSFrame ShowCoordinateSystem ShowButtons AutoTransparency BackColor FloorSize StereoMode".Split(' '))
                     Console.Write(v == null ? "" : n + "=" + typeof(GraphicControl).GetProperty(n).GetValue(v) + " ");
                 Console.WriteLine(v == null ? "" : string.Join(" ", v.Buttons.Select(x => x.Id + (x.Enabled ? "+" : "-") + (x.Checked ? "*" : ""))));
                 break;
@@ -287,9 +287,6 @@ static class Program
                 break;
             case "show":
                 Show(a.Length > 1 ? Find(string.Join(" ", a.Skip(1))) : null);
-                break;
-            case "panes":
-                Console.WriteLine("status bar: " + string.Join(" | ", UIEnvironment.StatusBar.Panes.Select(p => p.Control.Text)));
                 break;
             case "texcoords":
                 var shape = (GfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition((Part)Find(a[1]))).GfxPart.Shape;

@@ -15,7 +15,6 @@ namespace GraphicCommands.Tests
     {
         static Part NewPart() => TestHost.AddPart(TestHost.NewStation(), "Box", new Vector3(1, 1, 1), new Vector3());
 
-        static GfxGeoShape Shape(Part part) => (GfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition(part)).GfxPart.Shape;
 
         static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
@@ -38,27 +37,6 @@ namespace GraphicCommands.Tests
             var page = new AppearanceCtrl(part);
             _ = page.Handle;
             return page;
-        }
-
-        // runs open; the modal dialog it shows gets 'inside' done on it, then the answer
-        static void Dialog(DialogResult answer, Action<Form> inside, Action open)
-        {
-            Exception error = null;
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
-                if (f == null)
-                    return;
-                timer.Stop();
-                try { inside?.Invoke(f); } catch (Exception ex) { error = ex; }
-                f.DialogResult = answer;
-            };
-            timer.Start();
-            open();
-            timer.Dispose();
-            if (error != null)
-                throw new Exception("in the dialog", error);
         }
 
         static void ClickView(AppearanceCtrl page, double fx, double fy)
@@ -93,14 +71,14 @@ namespace GraphicCommands.Tests
             TestHost.Select(part);
             GfxPart before = ((PartDef)StationsApiExtensionMethods.GetDefinition(part)).GfxPart;
             Action<Form> backFaces = f => Find<CheckBox>(f, "checkBoxRenderBackFaces").Checked = true;
-            Dialog(DialogResult.Cancel, backFaces, () => TestHost.Execute("GraphicAppearance"));
-            Assert.Same(before.Shape, Shape(part));
-            Assert.False(Shape(part).GetMeshFlag(-1, MeshFlags.RenderBackFaces));
+            TestHost.Answer(DialogResult.Cancel, backFaces, () => TestHost.Execute("GraphicAppearance"));
+            Assert.Same(before.Shape, TestHost.Shape(part));
+            Assert.False(TestHost.Shape(part).GetMeshFlag(-1, MeshFlags.RenderBackFaces));
 
             bool enabledWhileOpen = false;
-            Dialog(DialogResult.OK, f => { backFaces(f); enabledWhileOpen = TestHost.Enabled(GalleryButton("Plain").Id); },
+            TestHost.Answer(DialogResult.OK, f => { backFaces(f); enabledWhileOpen = TestHost.Enabled(GalleryButton("Plain").Id); },
                 () => TestHost.Execute("GraphicAppearance"));
-            Assert.True(Shape(part).GetMeshFlag(-1, MeshFlags.RenderBackFaces));
+            Assert.True(TestHost.Shape(part).GetMeshFlag(-1, MeshFlags.RenderBackFaces));
             Assert.True(enabledWhileOpen);
             Assert.False(TestHost.Enabled(GalleryButton("Plain").Id));
             MaterialManager.UserMaterials.Remove(plain);
@@ -133,8 +111,8 @@ namespace GraphicCommands.Tests
                 Assert.False(Find<MaterialCtrl>(page, "materialCtrl1").Enabled);
                 page.Apply();
             }
-            Assert.True(Shape(part).GetMeshFlag(1, MeshFlags.RenderBackFaces));
-            Assert.False(Shape(part).GetMeshFlag(8, MeshFlags.RenderBackFaces));
+            Assert.True(TestHost.Shape(part).GetMeshFlag(1, MeshFlags.RenderBackFaces));
+            Assert.False(TestHost.Shape(part).GetMeshFlag(8, MeshFlags.RenderBackFaces));
         }
 
         [Fact]
@@ -146,11 +124,11 @@ namespace GraphicCommands.Tests
             {
                 MaterialCtrl editor = Find<MaterialCtrl>(page, "materialCtrl1");
                 editor.Material = new Material { Ambient = red, Diffuse = red, Specular = red, Emissive = red };
-                Dialog(DialogResult.OK, null, () => Click(editor, "diffuseColor"));
+                TestHost.Answer(DialogResult.OK, null, () => Click(editor, "diffuseColor"));
                 Find<NumericUpDown>(editor, "specularAlpha").Value = 100;
                 page.Apply();
             }
-            Material m = Shape(part).GetEffect(-1, (GfxMaterialFilter)2047);
+            Material m = TestHost.Shape(part).GetEffect(-1, (GfxMaterialFilter)2047);
             Assert.Equal(Color.FromArgb(255, 255, 0, 0).ToArgb(), m.Diffuse.ToArgb());
             Assert.Equal(Color.FromArgb(100, 0, 0, 0).ToArgb(), m.Specular.ToArgb());
             Assert.Equal(new Material().Ambient.ToArgb(), m.Ambient.ToArgb());
@@ -160,14 +138,14 @@ namespace GraphicCommands.Tests
             {
                 MaterialCtrl editor = Find<MaterialCtrl>(page, "materialCtrl1");
                 editor.Material = green;
-                Dialog(DialogResult.OK, f => Find<TextBox>(f, "textName").Text = "Green", () => Click(page, "btnSaveMaterial"));
+                TestHost.Answer(DialogResult.OK, f => Find<TextBox>(f, "textName").Text = "Green", () => Click(page, "btnSaveMaterial"));
                 Find<NumericUpDown>(editor, "diffuseAlpha").Value = 10;
                 Click(page, "btnApplyMaterial");   // shows the gallery, which now lists it
                 GalleryButton("Green").Execute();
                 Assert.Equal(green, editor.Material);
                 page.Apply();
             }
-            Assert.Equal(green, Shape(part).GetEffect(-1, (GfxMaterialFilter)2047));
+            Assert.Equal(green, TestHost.Shape(part).GetEffect(-1, (GfxMaterialFilter)2047));
             MaterialManager.UserMaterials.RemoveAll(n => n.Name == "Green");
         }
 
@@ -195,7 +173,7 @@ namespace GraphicCommands.Tests
                 Assert.Equal("Mesh Information", Find<Label>(page, "labelMeshInfo").Text);
                 page.Apply();
             }
-            Assert.Equal(8, Shape(part).GetMeshInfo().NumberOfVertices);
+            Assert.Equal(8, TestHost.Shape(part).GetMeshInfo().NumberOfVertices);
             MaterialManager.UserMaterials.Remove(textured);
         }
 
@@ -214,7 +192,7 @@ namespace GraphicCommands.Tests
                     Click(page, button);
                     page.Apply();
                 }
-                Shape(part).GetFace(2, out bool reversed, out float? angle, out Vector2[] tex);
+                TestHost.Shape(part).GetFace(2, out bool reversed, out float? angle, out Vector2[] tex);
                 Assert.Equal(u, tex[1].u, 5);
                 Assert.Equal(v, tex[1].v, 5);
             }
@@ -228,7 +206,7 @@ namespace GraphicCommands.Tests
                 Assert.True(Find<Button>(page, "btnSwap").Enabled);
                 page.Apply();
             }
-            Shape(part).GetFace(3, out bool isReversed, out float? maxAngle, out _);
+            TestHost.Shape(part).GetFace(3, out bool isReversed, out float? maxAngle, out _);
             Assert.True(isReversed);
             Assert.Equal(Math.PI / 6, maxAngle.Value, 5);
         }

@@ -338,11 +338,9 @@ namespace GraphicCommands.Tests
             View.BackColor = Color.Red;
             // the plain panel of the colour dialog holds the colour it returns
             Action<Form> blue = f => All(f).First(k => k.GetType() == typeof(Panel)).BackColor = Color.Blue;
-            Answer(DialogResult.Cancel, blue);
-            Execute("ViewBackgroundColor");
+            Answer(DialogResult.Cancel, blue, () => Execute("ViewBackgroundColor"));
             Assert.Equal(Color.Red, View.BackColor);
-            Answer(DialogResult.OK, blue);
-            Execute("ViewBackgroundColor");
+            Answer(DialogResult.OK, blue, () => Execute("ViewBackgroundColor"));
             Assert.Equal(Color.Blue.ToArgb(), View.BackColor.ToArgb());
         }
 

@@ -61,11 +61,9 @@ namespace GraphicCommands.Tests
                 All(f).OfType<ListBox>().Single().SelectedIndex = 0;
                 All(f).OfType<Button>().First(b => b.Text == "Delete").PerformClick();
             };
-            Answer(DialogResult.Cancel, delete);
-            TestHost.Execute("EditLightPresets");
+            Answer(DialogResult.Cancel, delete, () => TestHost.Execute("EditLightPresets"));
             Assert.Equal(count, Presets.Display().Count);
-            Answer(DialogResult.OK, delete);
-            TestHost.Execute("EditLightPresets");
+            Answer(DialogResult.OK, delete, () => TestHost.Execute("EditLightPresets"));
             Assert.Equal(count - 1, Presets.Display().Count);
         }
 
@@ -86,8 +84,8 @@ namespace GraphicCommands.Tests
             numbers[0].Value = 0.4m;
             numbers[1].Value = 0.3m;
             All(Tool).OfType<CheckBox>().Single().Checked = false;
-            Answer(DialogResult.OK, f => All(f).First(k => k.GetType() == typeof(Panel)).BackColor = Color.Red);
-            All(Tool).OfType<Button>().Single().PerformClick();
+            Answer(DialogResult.OK, f => All(f).First(k => k.GetType() == typeof(Panel)).BackColor = Color.Red,
+                () => All(Tool).OfType<Button>().Single().PerformClick());
             Assert.Equal(new object[] { 0.4, 0.3, false, Color.Red.ToArgb() },
                 new object[] { light.AmbientIntensity, light.SpecularIntensity, light.CastShadows, light.Color.ToArgb() });
             Assert.Equal(0.5, point.AmbientIntensity);

@@ -15,7 +15,6 @@ namespace GraphicCommands.Tests
     public class OwnCommandsTests
     {
         static Part Box(Station station, string name) => TestHost.AddPart(station, name, new Vector3(0.2, 0.2, 0.2), new Vector3());
-        static GfxGeoShape Shape(Part part) => (GfxGeoShape)((PartDef)StationsApiExtensionMethods.GetDefinition(part)).GfxPart.Shape;
 
         static IEnumerable<string> Panes()
         {
@@ -58,27 +57,15 @@ namespace GraphicCommands.Tests
             Assert.Contains("[1000.00 500.00 200.00] mm", Panes());
         }
 
-        static void AnswerDialog(DialogResult answer)
-        {
-            var timer = new Timer { Interval = 200, Enabled = true };
-            timer.Tick += (s, e) =>
-            {
-                timer.Dispose();
-                Application.OpenForms.Cast<Form>().Last(x => x.Modal).DialogResult = answer;
-            };
-        }
-
         [Fact]
         public void SetColorColoursSelectionOnOkOnly()
         {
             Station station = TestHost.NewStation();
             Part a = Box(station, "A"), b = Box(station, "B");
             TestHost.Select(a, b);
-            AnswerDialog(DialogResult.Cancel);
-            TestHost.Execute("SetColor");
+            TestHost.Answer(DialogResult.Cancel, null, () => TestHost.Execute("SetColor"));
             Assert.True(a.Color == b.Color && b.Color == System.Drawing.Color.Gray);
-            AnswerDialog(DialogResult.OK);
-            TestHost.Execute("SetColor");
+            TestHost.Answer(DialogResult.OK, null, () => TestHost.Execute("SetColor"));
             Assert.True(a.Color.ToArgb() == System.Drawing.Color.Black.ToArgb() && b.Color == a.Color);
         }
 
@@ -188,7 +175,7 @@ namespace GraphicCommands.Tests
         /// <summary>The texture coordinates of a one-box part's six faces (ids 2..7).</summary>
         static IEnumerable<Vector2> TexCoords(Part part) => Enumerable.Range(2, 6).SelectMany(id =>
         {
-            Shape(part).GetFace(id, out bool reversed, out float? angle, out Vector2[] texCoords);
+            TestHost.Shape(part).GetFace(id, out bool reversed, out float? angle, out Vector2[] texCoords);
             return texCoords;
         });
 
@@ -197,7 +184,7 @@ namespace GraphicCommands.Tests
         {
             Station station = TestHost.NewStation();
             Part part = Box(station, "A");
-            Shape(part).TransformTexCoords(-1, GfxTexCoordOp.Scale, 2, 3);
+            TestHost.Shape(part).TransformTexCoords(-1, GfxTexCoordOp.Scale, 2, 3);
             TestHost.Select(part);
             TestHost.Execute("AdjustTexture");
             Assert.Equal(new double[] { 0, 1 }, TexCoords(part).SelectMany(t => new[] { t.u, t.v }).Distinct().OrderBy(x => x));

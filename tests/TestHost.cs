@@ -49,6 +49,10 @@ namespace GraphicCommands.Tests
             return part;
         }
 
+        /// <summary>The part's shape as the renderer keeps it.</summary>
+        internal static RobotStudio.API.Internal.GfxGeoShape Shape(Part part) =>
+            (RobotStudio.API.Internal.GfxGeoShape)((RobotStudio.API.Internal.PartDef)RobotStudio.API.Internal.StationsApiExtensionMethods.GetDefinition(part)).GfxPart.Shape;
+
         internal static void Select(params object[] objects)
         {
             Selection.SelectedObjects.Clear();
@@ -67,18 +71,25 @@ namespace GraphicCommands.Tests
 
         internal static List<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k))).ToList();
 
-        /// <summary>Answers the next modal dialog after acting in it, as a person would.</summary>
-        internal static void Answer(DialogResult result, Action<Form> act = null)
+        /// <summary>Runs open; the modal dialog it shows is acted on, as a person would, then answered.</summary>
+        internal static void Answer(DialogResult result, Action<Form> act, Action open)
         {
-            var timer = new Timer { Interval = 200 };
+            Exception error = null;
+            var timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
+                Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+                if (f == null)
+                    return;
                 timer.Stop();
-                Form f = Application.OpenForms.Cast<Form>().Last(x => x.Modal);
-                try { act?.Invoke(f); }
-                finally { f.DialogResult = result; }
+                try { act?.Invoke(f); } catch (Exception ex) { error = ex; }
+                f.DialogResult = result;
             };
             timer.Start();
+            open();
+            timer.Dispose();
+            if (error != null)
+                throw new Exception("in the dialog", error);
         }
 
         internal static bool Checked(string id)

@@ -127,13 +127,8 @@ namespace ABB.Robotics.RobotStudio.Environment
     public class CommandBarGalleryPopup : CommandBarPopup
     {
         public static new CommandBarGalleryPopup FromID(string id) => FromID<CommandBarGalleryPopup>(id);
-        public Point? ShownAt { get; private set; }
 
-        public void Show(int x, int y)
-        {
-            RaiseUpdateContent();
-            ShownAt = new Point(x, y);
-        }
+        public void Show(int x, int y) { RaiseUpdateContent(); }
     }
 
     public class CommandBarComboBox : CommandBarControl

@@ -89,9 +89,8 @@ namespace ABBInternal.GUISupport
     public class ProgressDialog
     {
         public bool SupportsProgress { get; set; } = true;
-        public bool IsOpen { get; private set; } = true;
         public static Task<ProgressDialog> ShowThreaded(IWin32Window owner) => Task.FromResult(new ProgressDialog());
-        public void Close() { IsOpen = false; }
+        public void Close() { }
     }
 
     public static class Win32

@@ -86,8 +86,7 @@ namespace RobotStudio.Services.Graphics
         /// <summary>The pointer tip and direction in the controller's frame.</summary>
         public static Vector3 RelativePointerPosition { get; } = new Vector3(0, 0, -0.05);
         public static Vector3 RelativePointerDirection { get; } = new Vector3(0, 0, -1);
-        public Matrix4 ControllerShapeMatrix { get; private set; }
-        public void UpdateControllerShape(IntPtr shape, Matrix4 m) { ControllerShapeMatrix = m; }
+        public void UpdateControllerShape(IntPtr shape, Matrix4 m) { }
     }
 }
 

@@ -32,7 +32,7 @@ namespace RobotStudio.UI.Graphics
             if (e.Id == "SaveCurrentView")
                 e.Enabled = station != null && GraphicControl.ActiveGraphicControl != null;
             else
-                e.Enabled = station != null && station.Cameras.Count > 0;
+                e.Enabled = station != null && station.Cameras.IndexOf(Selection.SelectedObjects.SingleSelectedObject as Camera) >= 0;
         }
 
         private static void btn_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
@@ -41,7 +41,7 @@ namespace RobotStudio.UI.Graphics
             if (e.Id == "OpenSavedView")
             {
                 // the window loads the view and takes its name as caption
-                UIEnvironment.Windows.Add(new GraphicWindow(station, station.Cameras.Count - 1));
+                UIEnvironment.Windows.Add(new GraphicWindow(station, station.Cameras.IndexOf((Camera)Selection.SelectedObjects.SingleSelectedObject)));
                 return;
             }
             GraphicControl gc = GraphicControl.ActiveGraphicControl;

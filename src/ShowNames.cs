@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
@@ -16,6 +17,8 @@ namespace RobotStudio.UI.Graphics
             CommandBarButton btn = CommandBarButton.FromID("ViewShowNames");
             btn.ExecuteCommand += new ExecuteCommandEventHandler(btn_ExecuteCommand);
             btn.UpdateCommandUI += new UpdateCommandUIEventHandler(btn_UpdateCommandUI);
+            // the drawing belongs to the station it was drawn on
+            Project.ActiveProjectChanged += (s, e) => m_Names = null;
         }
 
         private static void btn_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)

@@ -18,6 +18,8 @@ namespace RobotStudio.UI.Graphics
             CommandBarButton btn = CommandBarButton.FromID("ShowWorkEnvelope");
             btn.ExecuteCommand += new ExecuteCommandEventHandler(btn_ExecuteCommand);
             btn.UpdateCommandUI += new UpdateCommandUIEventHandler(btn_UpdateCommandUI);
+            // the drawing belongs to the station it was drawn on
+            Project.ActiveProjectChanged += (s, e) => m_Trace = null;
         }
 
         private static Mechanism SelectedRobot()

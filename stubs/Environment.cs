@@ -114,11 +114,15 @@ namespace ABB.Robotics.RobotStudio.Environment
         public static CommandBarPopup FromID(string id) => FromID<CommandBarPopup>(id);
         public CommandBarControlCollection Controls { get; } = new CommandBarControlCollection();
 
-        // The host's ribbon defines the stereo menu with its items.
+        // The host's ribbon defines the stereo, selection level and snap mode menus with their items.
         static CommandBarPopup()
         {
             foreach (string id in new[] { "StereoModeOff", "StereoModeVR", "StereoModeOculusRift", "StereoModeOpenVR", "StereoModeSideBySide" })
                 FromID("MenuStereoMode").Controls.Add(CommandBarButton.FromID(id));
+            foreach (string level in new[] { "Curve", "Surface", "Entity", "Part", "Assembly", "Mechanism", "Target", "Instruction", "Path" })
+                FromID("MenuSelectionLevel").Controls.Add(CommandBarButton.FromID("ViewSelectionLevel" + level));
+            foreach (string mode in new[] { "Object", "Center", "Mid", "End", "Edge", "Gravity", "LocalOrigin", "Grid" })
+                FromID("MenuSnapMode").Controls.Add(CommandBarButton.FromID("ViewSnapMode" + mode));
         }
         public event EventHandler UpdateContent;
         internal void RaiseUpdateContent() { UpdateContent?.Invoke(this, EventArgs.Empty); }

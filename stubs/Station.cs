@@ -23,6 +23,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         internal ProjectObjectCollection(ProjectObject owner) { _owner = owner; }
         public int Count => Items.Count;
         public T this[int i] => Items[i];
+        public int IndexOf(T item) => Items.IndexOf(item);
         public void Add(T item) { item.Parent = _owner; Items.Add(item); }
         public void Remove(T item) { Items.Remove(item); }
         public void Clear() { Items.Clear(); }

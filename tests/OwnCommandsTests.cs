@@ -118,6 +118,13 @@ namespace GraphicCommands.Tests
             TestHost.Execute("ViewShowNames");
             Assert.Empty(GraphicControl.ActiveGraphicControl.TemporaryGraphics.Items);
             Assert.False(TestHost.Checked("ViewShowNames"));
+
+            TestHost.Execute("ViewShowNames");
+            station = TestHost.NewStation();
+            TestHost.AddPart(station, "B", new Vector3(1, 1, 1), new Vector3());
+            Assert.False(TestHost.Checked("ViewShowNames"));
+            TestHost.Execute("ViewShowNames");
+            Assert.Equal("B", GraphicControl.ActiveGraphicControl.TemporaryGraphics.Items.Single().Text);
         }
 
         [Fact]
@@ -170,6 +177,13 @@ namespace GraphicCommands.Tests
             TestHost.Execute("ShowWorkEnvelope");
             Assert.Empty(station.TemporaryGraphics.Items);
             Assert.False(TestHost.Checked("ShowWorkEnvelope"));
+
+            TestHost.Execute("ShowWorkEnvelope");
+            station = TestHost.NewStation();
+            TestHost.Select(Arm(station, MechanismType.Robot));
+            Assert.False(TestHost.Checked("ShowWorkEnvelope"));
+            TestHost.Execute("ShowWorkEnvelope");
+            Assert.Single(station.TemporaryGraphics.Items);
         }
 
         /// <summary>The texture coordinates of a one-box part's six faces (ids 2..7).</summary>
@@ -197,6 +211,8 @@ namespace GraphicCommands.Tests
             GraphicControl.ActiveGraphicControl.LookFrom = new Vector3(1, 2, 3);
             TestHost.Execute("SaveCurrentView");
             GraphicControl.ActiveGraphicControl.LookFrom = new Vector3(4, 5, 6);
+            TestHost.Execute("SaveCurrentView");
+            TestHost.Select(station.Cameras[0]);
             TestHost.Execute("OpenSavedView");
             Assert.Equal("Camera_1", DocumentWindow.ActiveDocumentWindow.Caption);
             Assert.Equal(new Vector3(1, 2, 3), GraphicControl.ActiveGraphicControl.LookFrom);

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace GraphicCommands.Tests
 {
-    /// <summary>Does the host's part: one start per run, a fresh station with a view per test.</summary>
+    /// <summary>Does the host's part: one start per run, before any station, then a fresh station with a view per test.</summary>
     static class TestHost
     {
         static bool _started;
@@ -23,11 +23,6 @@ namespace GraphicCommands.Tests
 
         internal static Station NewStation()
         {
-            foreach (Window w in UIEnvironment.Windows.ToList())
-                w.Close();
-            var station = new Station { Name = "Station1" };
-            Project.ActiveProject = station;
-            UIEnvironment.Windows.Add(new GraphicWindow(station));
             if (!_started)
             {
                 _started = true;
@@ -36,6 +31,11 @@ namespace GraphicCommands.Tests
                 Main.InitializeFree();
                 Main.InitializeFull();
             }
+            foreach (Window w in UIEnvironment.Windows.ToList())
+                w.Close();
+            var station = new Station { Name = "Station1" };
+            Project.ActiveProject = station;
+            UIEnvironment.Windows.Add(new GraphicWindow(station));
             Selection.SelectedObjects.Clear();
             return station;
         }

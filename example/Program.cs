@@ -226,7 +226,7 @@ static class Program
                     timer.Stop();
                     var f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
                     if (f != null)
-                        try { Input(f, a.Skip(3).ToArray()); }
+                        try { Console.WriteLine("dialog: " + f.GetType().Name); Input(f, a.Skip(3).ToArray()); }
                         finally { f.DialogResult = a[1] == "ok" ? DialogResult.OK : DialogResult.Cancel; }
                 };
                 timer.Start();
@@ -332,7 +332,7 @@ static class Program
     }
 
     static IEnumerable<Control> Inputs(Control c) => c.Controls.Cast<Control>().SelectMany(k =>
-        k is TextBoxBase || k is UpDownBase || k is ButtonBase || k is ListBox || k.GetType() == typeof(Panel) ? new[] { k } : Inputs(k));
+        k is TextBoxBase || k is UpDownBase || k is ButtonBase || k is ListBox || k is ComboBox || k.GetType() == typeof(Panel) ? new[] { k } : Inputs(k));
 
     /// <summary>Sets controls of a tool or dialog as a person would: KEY (index or type name) VALUE pairs.</summary>
     static void Input(Control root, string[] a)
@@ -384,7 +384,8 @@ static class Program
         }
         if (o is Part pt && ((PartDef)StationsApiExtensionMethods.GetDefinition(pt)).GfxPart.Shape is IGfxGeoShape gs)
             Console.WriteLine("  shape: back faces " + gs.GetMeshFlag(-1, MeshFlags.RenderBackFaces) + ", diffuse " + gs.GetEffect(-1, GfxMaterialFilter.Diffuse | GfxMaterialFilter.DiffuseAlpha)?.Diffuse
-                + ", texture coordinates " + gs.HasTexCoords(-1) + ", " + gs.GetMeshInfo().NumberOfVertices + " vertices");
+                + ", texture coordinates " + gs.HasTexCoords(-1) + ", " + gs.GetMeshInfo().NumberOfVertices + " vertices, base texture "
+                + (gs.GetEffect(-1, GfxMaterialFilter.BaseTexture)?.BaseTexture?.Bitmap.Size.ToString() ?? "none"));
         if (o is Mechanism m)
             Console.WriteLine("  joints = " + string.Join(" ", m.GetJointValues().Select(j => j.ToString("0.000"))));
         if (o is SmartComponent sc)

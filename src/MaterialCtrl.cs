@@ -213,7 +213,7 @@ namespace RobotStudio.UI.Graphics
                 Texture texture;
                 try
                 {
-                    texture = new Texture(new Bitmap(dlg.FileName));
+                    texture = Texture.FromFile(dlg.FileName);
                 }
                 catch (Exception ex) when (ex is ArgumentException || ex is IOException)
                 {

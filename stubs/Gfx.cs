@@ -687,6 +687,25 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public IntPtr NativeTexture { get; }
         public Bitmap Bitmap { get; }
+
+        /// <summary>A texture from an image file: DDS decoded with Pfim (uncompressed or block-compressed, to 24 or 32 bits), other files as bitmaps.</summary>
+        public static Texture FromFile(string fileName)
+        {
+            if (!string.Equals(System.IO.Path.GetExtension(fileName), ".dds", StringComparison.OrdinalIgnoreCase))
+                return new Texture(new Bitmap(fileName));
+            using (Pfim.IImage image = Pfim.Pfim.FromFile(fileName))
+            {
+                if (image.Format != Pfim.ImageFormat.Rgb24 && image.Format != Pfim.ImageFormat.Rgba32)
+                    throw new ArgumentException("Only 24 and 32 bit DDS textures are read.");
+                var bmp = new Bitmap(image.Width, image.Height, image.Format == Pfim.ImageFormat.Rgb24
+                    ? System.Drawing.Imaging.PixelFormat.Format24bppRgb : System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                var data = bmp.LockBits(new Rectangle(Point.Empty, bmp.Size), System.Drawing.Imaging.ImageLockMode.WriteOnly, bmp.PixelFormat);
+                for (int y = 0; y < image.Height; y++)
+                    Marshal.Copy(image.Data, y * image.Stride, data.Scan0 + y * data.Stride, image.Width * image.BitsPerPixel / 8);
+                bmp.UnlockBits(data);
+                return new Texture(bmp);
+            }
+        }
     }
 
     public enum BlendMode

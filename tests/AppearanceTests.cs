@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.Math;
@@ -115,6 +117,23 @@ namespace GraphicCommands.Tests
             Assert.False(TestHost.Shape(part).GetMeshFlag(8, MeshFlags.RenderBackFaces));
         }
 
+        // chooses the file in the load button's file dialog; gives the dialogs shown after it
+        static string[] LoadTexture(MaterialCtrl editor, string file)
+        {
+            var shown = new List<string>();
+            TestHost.Answer(DialogResult.OK, f =>
+            {
+                if (f.GetType().DeclaringType != typeof(CommonDialog))
+                {
+                    shown.Add(f.GetType().Name);
+                    return;
+                }
+                TestHost.All(f).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                TestHost.All(f).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            }, () => Click(editor, "loadBaseTexture"));
+            return shown.ToArray();
+        }
+
         [Fact]
         public void TheEditorSetsOnePartAndASavedGalleryMaterialSetsItWhole()
         {
@@ -132,6 +151,33 @@ namespace GraphicCommands.Tests
             Assert.Equal(Color.FromArgb(255, 255, 0, 0).ToArgb(), m.Diffuse.ToArgb());
             Assert.Equal(Color.FromArgb(100, 0, 0, 0).ToArgb(), m.Specular.ToArgb());
             Assert.Equal(new Material().Ambient.ToArgb(), m.Ambient.ToArgb());
+
+            // a 4 x 2 uncompressed 32-bit DDS texture, red, and a text file named as one
+            string dds = Path.Combine(Path.GetTempPath(), "red.dds"), notDds = Path.Combine(Path.GetTempPath(), "text.dds");
+            using (var w = new BinaryWriter(File.Create(dds)))
+            {
+                foreach (int v in new[] { 0x20534444, 124, 0x100F, 2, 4, 16, 0, 0 })
+                    w.Write(v);
+                w.Write(new byte[44]);
+                foreach (int v in new[] { 32, 0x41, 0, 32, 0xFF0000, 0xFF00, 0xFF, unchecked((int)0xFF000000), 0x1000, 0, 0, 0, 0 })
+                    w.Write(v);
+                for (int i = 0; i < 8; i++)
+                    w.Write(0xFFFF0000u);
+            }
+            File.WriteAllText(notDds, "not a texture");
+            using (AppearanceCtrl page = Open(part))
+            {
+                MaterialCtrl editor = Find<MaterialCtrl>(page, "materialCtrl1");
+                Find<RadioButton>(page, "radioFace").Checked = true;
+                ClickView(page, 0.5, 0.3);   // the top face
+                Assert.Equal(new[] { "MessageBoxForm" }, LoadTexture(editor, notDds));
+                Assert.Empty(LoadTexture(editor, dds));
+                Assert.Contains(TestHost.All(editor).OfType<Label>(), l => l.Text.EndsWith(": 4 x 2"));
+                page.Apply();
+            }
+            Texture texture = TestHost.Shape(part).GetEffect(6, (GfxMaterialFilter)2047).BaseTexture;
+            Assert.Equal(Color.Red.ToArgb(), texture.Bitmap.GetPixel(3, 1).ToArgb());
+            Assert.Null(TestHost.Shape(part).GetEffect(2, (GfxMaterialFilter)2047).BaseTexture);
 
             var green = new Material { Ambient = Color.Green, Diffuse = Color.Lime, SpecularExponent = 40 };
             using (AppearanceCtrl page = Open(part))

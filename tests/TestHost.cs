@@ -71,17 +71,18 @@ namespace GraphicCommands.Tests
 
         internal static List<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(All(k))).ToList();
 
-        /// <summary>Runs open; the modal dialog it shows is acted on, as a person would, then answered.</summary>
+        /// <summary>Runs open; each modal dialog it shows is acted on, as a person would, then answered.</summary>
         internal static void Answer(DialogResult result, Action<Form> act, Action open)
         {
             Exception error = null;
+            var answered = new HashSet<Form>();
             var timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
-                Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+                Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && !answered.Contains(x));
                 if (f == null)
                     return;
-                timer.Stop();
+                answered.Add(f);
                 try { act?.Invoke(f); } catch (Exception ex) { error = ex; }
                 f.DialogResult = result;
             };

@@ -107,12 +107,14 @@ namespace RobotStudio.UI.Graphics
           gc.ShowButtons = !gc.ShowButtons;
           break;
         case "ViewBackgroundColor":
-          ColorDialog colorDialog = new ColorDialog();
-          colorDialog.LoadCustomColors();
-          if (colorDialog.ShowDialog(UIEnvironment.MainWindow) != DialogResult.OK)
-            break;
-          colorDialog.SaveCustomColors();
-          gc.BackColor = colorDialog.Color;
+          using (ColorDialog colorDialog = new ColorDialog())
+          {
+            colorDialog.LoadCustomColors();
+            if (colorDialog.ShowDialog(UIEnvironment.MainWindow) != DialogResult.OK)
+              break;
+            colorDialog.SaveCustomColors();
+            gc.BackColor = colorDialog.Color;
+          }
           break;
         case "ViewResetFloorSize":
           if (gc == null)
@@ -283,7 +285,7 @@ namespace RobotStudio.UI.Graphics
     /// <param name="mode">Stereo mode</param>
     public void SetStereoMode(GraphicControl gc, GraphicStereoMode mode)
     {
-      if (gc == null)
+      if (gc == null || (mode == GraphicStereoMode.Off && gc.StereoMode == GraphicStereoMode.Off))
         return;
       if (mode == GraphicStereoMode.Off)
       {

@@ -40,6 +40,7 @@ namespace RobotStudio.UI.Graphics
         private int m_nLoadView;
         private static int m_nViewCounter;
         private ScreenTipManager m_ScreenTipManager;
+        private List<CommandBarButton> m_Commands = new List<CommandBarButton>();
         private Vector3? dropPoint;
         private TemporaryGraphic dropMarker;
         private TemporaryGraphic dropText;
@@ -286,6 +287,7 @@ namespace RobotStudio.UI.Graphics
             CommandBarButton cmd = (ABB.Robotics.RobotStudio.Environment.CommandBarButton)CommandBarButton.FromID(cmdId);
             cmd.UpdateCommandUI += this.cmd_UpdateCommandUI;
             cmd.ExecuteCommand += this.cmd_ExecuteCommand;
+            m_Commands.Add(cmd);
         }
 
 
@@ -406,11 +408,11 @@ namespace RobotStudio.UI.Graphics
                     break;
                 case "ViewFreehandRefWobj":
                     isChecked = current == FreehandReference.Wobj;
-                    retval = Station.ActiveStation.ActiveTask != null && Station.ActiveStation.ActiveTask.ActiveWorkObject != null;
+                    retval = Station.ActiveStation?.ActiveTask != null && Station.ActiveStation.ActiveTask.ActiveWorkObject != null;
                     break;
                 case "ViewFreehandRefTool":
                     isChecked = current == FreehandReference.Tool;
-                    retval = Station.ActiveStation.ActiveTask != null && Station.ActiveStation.ActiveTask.ActiveTool != null;
+                    retval = Station.ActiveStation?.ActiveTask != null && Station.ActiveStation.ActiveTask.ActiveTool != null;
                     break;
                 default:
                     return false;
@@ -1058,6 +1060,14 @@ namespace RobotStudio.UI.Graphics
 
             ActiveDocumentWindowChanged -= DocumentWindow_ActiveDocumentWindowChanged;
             Options.SectionChanged -= Options_SectionChanged;
+            foreach (CommandBarButton cmd in m_Commands)
+            {
+                cmd.UpdateCommandUI -= this.cmd_UpdateCommandUI;
+                cmd.ExecuteCommand -= this.cmd_ExecuteCommand;
+            }
+            CommandBarButtonGroup grp = (CommandBarButtonGroup)CommandBarButtonGroup.FromID("ViewFreehandJogMultiRobotList");
+            grp.DisplayCommandGroup -= robotList_DisplayCommandGroup;
+            grp.ExecuteCommand -= robotList_ExecuteCommand;
         }
 
 		private void DocumentWindow_ActiveDocumentWindowChanged(object sender, System.EventArgs e)
@@ -1093,7 +1103,7 @@ namespace RobotStudio.UI.Graphics
         void robotList_DisplayCommandGroup(object sender, DisplayCommandGroupEventArgs e)
         {
             Station stn = Station.ActiveStation;
-            if (stn == null) return;
+            if (stn == null || DocumentWindow.ActiveDocumentWindow != this) return;
 
             ArrayList excluded = GraphicControl.Picker.MultiJogExclude;
 
@@ -1120,6 +1130,7 @@ namespace RobotStudio.UI.Graphics
 
         void robotList_ExecuteCommand(object sender, CommandGroupExecuteCommandEventArgs e)
         {
+            if (DocumentWindow.ActiveDocumentWindow != this) return;
             Mechanism mech = (Mechanism)e.Tag;
             ArrayList excluded = GraphicControl.Picker.MultiJogExclude;
             if (excluded.Contains(mech))
@@ -1293,6 +1304,7 @@ namespace RobotStudio.UI.Graphics
                 image.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                     handle, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 Win32.DeleteObject(handle);
+                bitmap.Dispose();
                 // fit to width
                 double scale = columnWidth / image.Source.Width;
                 image.LayoutTransform = new System.Windows.Media.ScaleTransform(scale, scale);

@@ -255,6 +255,8 @@ namespace RobotStudio.UI.Graphics
 								Logger.AddMessage(new LogMessage(GraphicCommandsResource.MEASURE_POINT_1+FormatPoint(pt1)));
 								Logger.AddMessage(new LogMessage(GraphicCommandsResource.MEASURE_POINT_2+FormatPoint(pt2)));
 							}
+							else if(dist < 0.0)
+								Logger.AddMessage(new LogMessage(GraphicCommandsResource.MEASURE_FAILED));
 							else
 								Logger.AddMessage(new LogMessage(GraphicCommandsResource.MEASURE_OBJECTS_INTERSECT));
 						}
@@ -389,7 +391,8 @@ namespace RobotStudio.UI.Graphics
 			{
 				Vector3 dir;
 				Face face;
-				((Part)g).TryGetNormalToSurface(pt1,out hitPt,out dir,out face);
+				if(!((Part)g).TryGetNormalToSurface(pt1,out hitPt,out dir,out face))
+					return -1;
 				return (pt1-hitPt).Length();
 			}
 			else if(g is Body)
@@ -412,12 +415,13 @@ namespace RobotStudio.UI.Graphics
 						}
 					}
 				}
-				return mindist;
+				return mindist < 1.0e6 ? mindist : -1;
 			}
 			else if(g is Face)
 			{
 				Vector3 dir;
-				((Face)g).GetNormalToSurface(pt1,out hitPt,out dir);
+				if(!((Face)g).GetNormalToSurface(pt1,out hitPt,out dir))
+					return -1;
 				return (pt1-hitPt).Length();
 			}
 			else

@@ -350,6 +350,8 @@ namespace GraphicCommands.Tests
             Station station = NewStation();
             GraphicControl gc = View;
             Vector3 from = gc.LookFrom, at = gc.LookAt;
+            Execute("StereoModeOff"); // already off: the view stays
+            Assert.Equal(new[] { from, at }, new[] { gc.LookFrom, gc.LookAt });
             var modes = ApiServices.Graphics.AvailableStereoModes;
             modes.Add(GraphicStereoMode.OculusRift);
             modes.Add(GraphicStereoMode.OpenVR);

@@ -175,6 +175,8 @@ namespace GraphicCommands.Tests
             Window.Close();
             Assert.Null(Project.ActiveProject);
             Assert.Empty(UIEnvironment.Windows);
+            var handlers = (System.Delegate)typeof(CommandBarButton).GetField("UpdateCommandUI", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CommandBarButton.FromID("ViewZoomIn"));
+            Assert.DoesNotContain(handlers?.GetInvocationList() ?? new System.Delegate[0], h => h.Target is GraphicWindow);
         }
 
         [Fact]
@@ -234,6 +236,8 @@ namespace GraphicCommands.Tests
             Assert.Equal(FreehandReference.Global, View.Picker.FreehandReference);
             station.ActiveTask = new RsTask { ActiveTool = new RsToolData() };
             Assert.True(Update("ViewFreehandRefTool", out isChecked));
+            Project.ActiveProject = new Project(); // not a station
+            Assert.False(Update("ViewFreehandRefWobj", out isChecked));
         }
 
         [Fact]
@@ -266,6 +270,11 @@ namespace GraphicCommands.Tests
             Assert.Equal(("R", true), (e.Items.Single().Item1, e.Items.Single().Item3));
             Call("robotList_ExecuteCommand", null, new CommandGroupExecuteCommandEventArgs(mech));
             Assert.Contains(mech, View.Picker.MultiJogExclude.Cast<object>());
+            GraphicWindow first = Window;
+            Execute("WindowNewView"); // only the active view lists the robots
+            e = new DisplayCommandGroupEventArgs();
+            typeof(GraphicWindow).GetMethod("robotList_DisplayCommandGroup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(first, new object[] { null, e });
+            Assert.Empty(e.Items);
         }
     }
 }

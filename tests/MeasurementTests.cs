@@ -108,6 +108,11 @@ namespace GraphicCommands.Tests
             Assert.Contains("Measure point 1[0.00 100.00 0.00]", Log);
             Assert.Contains("Measure distance 900.00mm [0.00 900.00 0.00]", Log);
             Assert.Equal("Measuring failed. Objects must intersect.", Log[Log.Count - 2]);
+            var mech = new Mechanism { Name = "M" };
+            station.GraphicComponents.Add(mech);
+            Pick(0, 1, 0, frame);
+            Pick(0, 0, 0, mech); // not a part, body or face: no distance
+            Assert.Equal("Measuring failed", Log[Log.Count - 2]);
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace RobotStudio.UI.Graphics.VR
         FrameworkElement _mouseOverElem;
         FrameworkElement _mouseDownElem;
         /// <summary>
-        /// Starts at 0; values outside 0..3 mean no page border is highlighted.
+        /// Starts at -1; values outside 0..3 mean no page border is highlighted.
         /// </summary>
-        int _mouseOverPage;
+        int _mouseOverPage = -1;
         Border[] _pages;
         /// <summary>
         /// Set around the Simulate calls in the Preview handlers so a nested call cannot start a

@@ -70,6 +70,7 @@ namespace RobotStudio.UI.Graphics.VR
 
     public void Dispose()
     {
+      _laser?.Delete();
     }
 
     /// <summary>

@@ -98,6 +98,16 @@ namespace RobotStudio.UI.Graphics.VR
             btn.Unloaded -= new RoutedEventHandler(Btn_Unloaded);
             btn.Checked -= new RoutedEventHandler(Btn_Checked);
             btn.Unchecked -= new RoutedEventHandler(Btn_Unchecked);
+            btn.Loaded += new RoutedEventHandler(Btn_Loaded);
+        }
+
+        private static void Btn_Loaded(object sender, RoutedEventArgs e)
+        {
+            var btn = (ToggleButton)sender;
+            btn.Loaded -= new RoutedEventHandler(Btn_Loaded);
+            btn.Unloaded += new RoutedEventHandler(Btn_Unloaded);
+            btn.Checked += new RoutedEventHandler(Btn_Checked);
+            btn.Unchecked += new RoutedEventHandler(Btn_Unchecked);
         }
     }
 }

@@ -11,32 +11,35 @@ using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ABBInternal;
+using RobotStudio.API.Internal;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace RobotStudio.UI.Graphics
 {
  public class AppearanceCtrl : UserControl, ABBInternal.GUISupport.IDialogPage, ABBInternal.GUISupport.IDialogPageBase
  {
-  private ABB.Robotics.RobotStudio.Stations.Part _part;
+  private Part _part;
   /// <summary>
   /// Working shape that every edit changes; set to null once Apply has handed it to the part or the
   /// handle is destroyed.
   /// </summary>
-  private RobotStudio.API.Internal.IGfxGeoShape _shape;
-  private RobotStudio.API.Internal.IApiGfxView _gfxView;
-  private RobotStudio.API.Internal.IApiGfxShapeModel _gfxModel;
+  private IGfxGeoShape _shape;
+  private IApiGfxView _gfxView;
+  private IApiGfxShapeModel _gfxModel;
   /// <summary>
   /// Ids that the edits act on. Holds body ids, face ids, or just -1 in whole-part mode.
   /// </summary>
-  private System.Collections.Generic.List<int> _selection = new System.Collections.Generic.List<int>();
+  private List<int> _selection = new List<int>();
   /// <summary>
   /// True while SelectionChanged loads values into the controls, so their change handlers return
   /// instead of writing those values back to the shape.
   /// </summary>
   private bool _isUpdating;
-  private IContainer components = (IContainer)null;
+  private IContainer components = null;
   private TabControl tabControl1;
   private TabPage tabPage1;
   private Button btnSaveMaterial;
@@ -82,15 +85,15 @@ namespace RobotStudio.UI.Graphics
    this.InitializeComponent();
   }
 
-  public AppearanceCtrl(ABB.Robotics.RobotStudio.Stations.Part part)
+  public AppearanceCtrl(Part part)
    : this()
   {
    this._part = part;
    // Edits go to the object returned by Clone, and the part's definition is left as it was until
    // Apply replaces its GfxPart.
-   this._shape = (((RobotStudio.API.Internal.PartDef) RobotStudio.API.Internal.StationsApiExtensionMethods.GetDefinition((GraphicComponent) this._part)).GfxPart.Shape.Clone() as RobotStudio.API.Internal.IGfxGeoShape);
-   this._gfxModel = RobotStudio.API.Internal.ApiServices.Graphics.AcquireGfxModel((object) this._shape) as RobotStudio.API.Internal.IApiGfxShapeModel;
-   this._gfxView = RobotStudio.API.Internal.ApiServices.Graphics.CreateGfxView((int) ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "Graphics.MultiSampleCount"));
+   this._shape = ((PartDef) this._part.GetDefinition()).GfxPart.Shape.Clone() as IGfxGeoShape;
+   this._gfxModel = ApiServices.Graphics.AcquireGfxModel(this._shape) as IApiGfxShapeModel;
+   this._gfxView = ApiServices.Graphics.CreateGfxView((int) Options.GetValue("RobotStudio", "Graphics.MultiSampleCount"));
    this._gfxView.AddRenderList(this._gfxModel.NativeRenderList);
    this._gfxView.BackfaceCulling = true;
    this._gfxView.ShowCoordinateSystem = false;
@@ -112,21 +115,21 @@ namespace RobotStudio.UI.Graphics
     this._gfxView.SimpleLighting = !graphicControl.AdvancedLighting;
    }
    this._gfxView.Control.Dock = DockStyle.Fill;
-   this._gfxView.Control.Parent = (Control) this.panelGfx;
+   this._gfxView.Control.Parent = this.panelGfx;
    this._gfxView.ViewAll(new ABB.Robotics.Math.Vector3(-1.0, 1.0, -1.0), 0.5);
    this._gfxView.Control.MouseDown += new MouseEventHandler(this.gfxView_MouseDown);
    // Changing radioAll from unchecked to checked fires radioSelMode_CheckedChanged, which seeds
    // _selection with -1 and enables the editing controls.
    this.radioAll.Checked = true;
-   this.checkAdvLighting.Enabled = RobotStudio.API.Internal.ApiServices.Graphics.Caps.SupportsAdvancedLighting;
+   this.checkAdvLighting.Enabled = ApiServices.Graphics.Caps.SupportsAdvancedLighting;
    this.checkAdvLighting.Checked = !this._gfxView.SimpleLighting;
    this.radioAll.Checked = true;
    // Optimization is turned off for parts that report HasGeometry, with a tooltip giving the
    // reason.
    if (part.HasGeometry)
    {
-    this.toolTip1.SetToolTip((Control) this.groupBoxOptimize, GraphicCommandsResource.NotAvailableGeometry);
-    this.toolTip1.SetToolTip((Control) this.buttonOptimizeGfx, GraphicCommandsResource.NotAvailableGeometry);
+    this.toolTip1.SetToolTip(this.groupBoxOptimize, GraphicCommandsResource.NotAvailableGeometry);
+    this.toolTip1.SetToolTip(this.buttonOptimizeGfx, GraphicCommandsResource.NotAvailableGeometry);
     this.buttonOptimizeGfx.Enabled = false;
     this.checkMergeVertices.Enabled = false;
     this.checkKeepTexCoords.Enabled = false;
@@ -152,7 +155,7 @@ namespace RobotStudio.UI.Graphics
    // released nor disposed here.
    if (this._shape == null)
     return;
-   RobotStudio.API.Internal.ApiServices.Graphics.ReleaseGfxModel((object) this._shape);
+   ApiServices.Graphics.ReleaseGfxModel(this._shape);
    ((IDisposable) this._shape).Dispose();
    this._shape = null;
   }
@@ -164,8 +167,8 @@ namespace RobotStudio.UI.Graphics
   /// </summary>
   public bool Apply()
   {
-   ((RobotStudio.API.Internal.PartDef) RobotStudio.API.Internal.StationsApiExtensionMethods.GetDefinition((GraphicComponent) this._part)).GfxPart = new RobotStudio.API.Internal.GfxPart((RobotStudio.API.Internal.IGfxShape) this._shape);
-   RobotStudio.API.Internal.ApiServices.Graphics.ReleaseGfxModel((object) this._shape);
+   ((PartDef) this._part.GetDefinition()).GfxPart = new GfxPart((IGfxShape) this._shape);
+   ApiServices.Graphics.ReleaseGfxModel(this._shape);
    this._shape = null;
    return true;
   }
@@ -174,7 +177,7 @@ namespace RobotStudio.UI.Graphics
   {
    get
    {
-    return string.Format(GraphicCommandsResource.GraphicAppearance, (object) this._part);
+    return string.Format(GraphicCommandsResource.GraphicAppearance, this._part);
    }
   }
 
@@ -182,7 +185,7 @@ namespace RobotStudio.UI.Graphics
   {
    get
    {
-    return (System.Drawing.Bitmap) null;
+    return null;
    }
   }
 
@@ -207,13 +210,13 @@ namespace RobotStudio.UI.Graphics
   {
    if (this.radioAll.Checked)
     return;
-   if (!Control.ModifierKeys.HasFlag((Enum) Keys.Shift))
+   if (!Control.ModifierKeys.HasFlag(Keys.Shift))
     this._selection.Clear();
-   RobotStudio.API.Internal.PickResult? nullable = this._gfxView.SimplePick(this._gfxView.PickRayFromScreenPos((double) e.X, (double) e.Y, 0.0), RobotStudio.API.Internal.PickResultType.Model, true, false);
+   PickResult? hit = this._gfxView.SimplePick(this._gfxView.PickRayFromScreenPos(e.X, e.Y, 0.0), PickResultType.Model, true, false);
    // The hit's BodyID is used in body mode and its FaceID in face mode.
-   int num = nullable.HasValue ? (this.radioBody.Checked ? nullable.Value.BodyID : nullable.Value.FaceID) : -1;
-   if (num != -1)
-    this._selection.Add(num);
+   int id = hit.HasValue ? (this.radioBody.Checked ? hit.Value.BodyID : hit.Value.FaceID) : -1;
+   if (id != -1)
+    this._selection.Add(id);
    this.SelectionChanged();
   }
 
@@ -237,65 +240,65 @@ namespace RobotStudio.UI.Graphics
   /// <summary>
   /// Copies only the material parts named by filter from the editor to every selected id.
   /// </summary>
-  private void materialCtrl1_MaterialChanged(RobotStudio.API.Internal.GfxMaterialFilter filter)
+  private void materialCtrl1_MaterialChanged(GfxMaterialFilter filter)
   {
    if (this._isUpdating)
     return;
-   this.UpdateShape((System.Action<int>) (gfxId => this._shape.SetEffect(gfxId, filter, this.materialCtrl1.Material)));
+   this.UpdateShape(gfxId => this._shape.SetEffect(gfxId, filter, this.materialCtrl1.Material));
   }
 
   private void buttonInvert_Click(object sender, EventArgs e)
   {
-   this.UpdateShape((System.Action<int>) (gfxId => this._shape.ReverseNormals(gfxId)));
+   this.UpdateShape(gfxId => this._shape.ReverseNormals(gfxId));
   }
 
   private void checkBoxRenderBackFaces_CheckedChanged(object sender, EventArgs e)
   {
    if (this._isUpdating)
     return;
-   this.UpdateShape((System.Action<int>) (gfxID => this._shape.SetMeshFlag(gfxID, MeshFlags.RenderBackFaces, this.checkBoxRenderBackFaces.Checked)));
+   this.UpdateShape(gfxId => this._shape.SetMeshFlag(gfxId, MeshFlags.RenderBackFaces, this.checkBoxRenderBackFaces.Checked));
   }
 
   private void btnTexCoords_Click(object sender, EventArgs e)
   {
    // Stretch multiplies by 0.5 and Shrink by 2. Shift left adds 0.1 and shift right adds -0.1. For
    // Swap, Normalize and Flip the amount stays at 1.
-   RobotStudio.API.Internal.GfxTexCoordOp op;
+   GfxTexCoordOp op;
    float amount = 1f;
    if (sender == this.btnSwap)
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Swap;
+    op = GfxTexCoordOp.Swap;
    else if (sender == this.btnNormalize)
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Normalize;
+    op = GfxTexCoordOp.Normalize;
    else if (sender == this.btnFlip)
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Flip;
+    op = GfxTexCoordOp.Flip;
    else if (sender == this.btnStretch)
    {
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Scale;
+    op = GfxTexCoordOp.Scale;
     amount = 0.5f;
    }
    else if (sender == this.btnShrink)
    {
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Scale;
+    op = GfxTexCoordOp.Scale;
     amount = 2f;
    }
-   else if (sender == (object) this.btnShiftL)
+   else if (sender == this.btnShiftL)
    {
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Translate;
+    op = GfxTexCoordOp.Translate;
     amount = 0.1f;
    }
    else
    {
     // Reached only by the eight texture-coordinate buttons wired to this handler; any other sender
     // throws.
-    if (sender != (object) this.btnShiftR)
-     throw new global::System.InvalidOperationException();
-    op = RobotStudio.API.Internal.GfxTexCoordOp.Translate;
+    if (sender != this.btnShiftR)
+     throw new InvalidOperationException();
+    op = GfxTexCoordOp.Translate;
     amount = -0.1f;
    }
    // An axis that is not ticked gets 0. For example, with U ticked and V not, Shift left passes
    // (0.1, 0).
    this.UpdateShape(
-    (System.Action<int>) (gfxId => this._shape.TransformTexCoords(gfxId, op, this.checkU.Checked ? amount : 0.0f, this.checkV.Checked ? amount : 0.0f)));
+    gfxId => this._shape.TransformTexCoords(gfxId, op, this.checkU.Checked ? amount : 0.0f, this.checkV.Checked ? amount : 0.0f));
   }
 
   /// <summary>
@@ -304,15 +307,12 @@ namespace RobotStudio.UI.Graphics
   /// </summary>
   private void checkUV_CheckedChanged(object sender, EventArgs e)
   {
-   bool flag1 = this.checkU.Checked || this.checkV.Checked;
-   this.btnNormalize.Enabled = flag1;
-   bool flag2 = flag1;
-   this.btnFlip.Enabled = flag2;
-   bool flag3 = flag2;
-   this.btnStretch.Enabled = flag3;
-   bool flag4 = flag3;
-   this.btnShrink.Enabled = flag4;
-   this.btnShiftL.Enabled = this.btnShiftR.Enabled = flag4;
+   bool anyAxis = this.checkU.Checked || this.checkV.Checked;
+   this.btnNormalize.Enabled = anyAxis;
+   this.btnFlip.Enabled = anyAxis;
+   this.btnStretch.Enabled = anyAxis;
+   this.btnShrink.Enabled = anyAxis;
+   this.btnShiftL.Enabled = this.btnShiftR.Enabled = anyAxis;
   }
 
   private void checkBoxHighLightBackFaces_CheckedChanged(object sender, EventArgs e)
@@ -345,13 +345,13 @@ namespace RobotStudio.UI.Graphics
   {
    this.materialCtrl1.Material = mat.Material;
    // Applies the chosen material whole, colours and alpha included, to every selected id.
-   this.UpdateShape((System.Action<int>) (gfxID => this._shape.SetEffect(gfxID, RobotStudio.API.Internal.GfxMaterialFilter.Ambient | RobotStudio.API.Internal.GfxMaterialFilter.Diffuse | RobotStudio.API.Internal.GfxMaterialFilter.Specular | RobotStudio.API.Internal.GfxMaterialFilter.Emissive | RobotStudio.API.Internal.GfxMaterialFilter.BaseTexture | RobotStudio.API.Internal.GfxMaterialFilter.NormalMap | RobotStudio.API.Internal.GfxMaterialFilter.SpecularExponent | RobotStudio.API.Internal.GfxMaterialFilter.AmbientAlpha | RobotStudio.API.Internal.GfxMaterialFilter.DiffuseAlpha | RobotStudio.API.Internal.GfxMaterialFilter.SpecularAlpha | RobotStudio.API.Internal.GfxMaterialFilter.EmissiveAlpha, mat.Material)));
+   this.UpdateShape(gfxId => this._shape.SetEffect(gfxId, GfxMaterialFilter.Ambient | GfxMaterialFilter.Diffuse | GfxMaterialFilter.Specular | GfxMaterialFilter.Emissive | GfxMaterialFilter.BaseTexture | GfxMaterialFilter.NormalMap | GfxMaterialFilter.SpecularExponent | GfxMaterialFilter.AmbientAlpha | GfxMaterialFilter.DiffuseAlpha | GfxMaterialFilter.SpecularAlpha | GfxMaterialFilter.EmissiveAlpha, mat.Material));
   }
 
   private void btnSaveMaterial_Click(object sender, EventArgs e)
   {
    SaveMaterialCtrl ctrl = new SaveMaterialCtrl(this.materialCtrl1.Material);
-   if (ABBInternal.GUISupport.DialogBox.Show((IWin32Window) this, (Control) ctrl) != DialogResult.OK)
+   if (ABBInternal.GUISupport.DialogBox.Show(this, ctrl) != DialogResult.OK)
     return;
    // The material is added to the user list only when the save dialog returns OK.
    MaterialManager.UserMaterials.Add(ctrl.GetMaterial());
@@ -361,7 +361,7 @@ namespace RobotStudio.UI.Graphics
   {
    // Normals are generated with an angle limit of PI/6 radians, which is 30 degrees.
    float maxAngle = (float) (Math.PI / 6.0);
-   this.UpdateShape((System.Action<int>) (gfxId => this._shape.GenerateNormals(gfxId, maxAngle)));
+   this.UpdateShape(gfxId => this._shape.GenerateNormals(gfxId, maxAngle));
   }
 
   /// <summary>
@@ -390,7 +390,7 @@ namespace RobotStudio.UI.Graphics
   /// </summary>
   private async void buttonOptimizeGfx_Click(object sender, EventArgs e)
   {
-   ABBInternal.GUISupport.ProgressDialog progress = await ABBInternal.GUISupport.ProgressDialog.ShowThreaded((IWin32Window) this);
+   ABBInternal.GUISupport.ProgressDialog progress = await ABBInternal.GUISupport.ProgressDialog.ShowThreaded(this);
    progress.SupportsProgress = false;
    OptimizeMeshParameters optimizeMeshParameters = OptimizeMeshParameters.Default;
    optimizeMeshParameters.MergeBodies = true;
@@ -400,9 +400,9 @@ namespace RobotStudio.UI.Graphics
    optimizeMeshParameters.PreserveSnapPoints = true;
    try
    {
-    Mesh obj = new Mesh(this._shape);
-    obj.Optimize(optimizeMeshParameters, (ProgressNotification) null);
-    obj.Rebuild();
+    Mesh mesh = new Mesh(this._shape);
+    mesh.Optimize(optimizeMeshParameters, (ProgressNotification) null);
+    mesh.Rebuild();
    }
    catch (Exception ex)
    {
@@ -419,7 +419,7 @@ namespace RobotStudio.UI.Graphics
   {
    // The -1 sentinel is left out of the highlight, so whole-part mode draws no selection
    // highlight.
-   this._gfxModel.SetSelection((System.Collections.Generic.IEnumerable<int>) System.Linq.Enumerable.Except<int>((System.Collections.Generic.IEnumerable<int>) this._selection, (System.Collections.Generic.IEnumerable<int>) new int[1]{ -1 }));
+   this._gfxModel.SetSelection(this._selection.Except(new[] { -1 }));
    this._gfxView.Redraw(true, false);
    if (this._selection.Count == 0)
    {
@@ -434,31 +434,31 @@ namespace RobotStudio.UI.Graphics
     // The controls set below would otherwise fire their change handlers and write the values just
     // read straight back to every selected id.
     this._isUpdating = true;
-    System.Collections.Generic.IEnumerable<Material> materials = System.Linq.Enumerable.Distinct<Material>(System.Linq.Enumerable.Select<int, Material>((System.Collections.Generic.IEnumerable<int>) this._selection, (System.Func<int, Material>) (gfxID => this._shape.GetEffect(gfxID, RobotStudio.API.Internal.GfxMaterialFilter.Ambient | RobotStudio.API.Internal.GfxMaterialFilter.Diffuse | RobotStudio.API.Internal.GfxMaterialFilter.Specular | RobotStudio.API.Internal.GfxMaterialFilter.Emissive | RobotStudio.API.Internal.GfxMaterialFilter.BaseTexture | RobotStudio.API.Internal.GfxMaterialFilter.NormalMap | RobotStudio.API.Internal.GfxMaterialFilter.SpecularExponent))));
-    System.Collections.Generic.IEnumerable<Material> alphas = System.Linq.Enumerable.Distinct<Material>(System.Linq.Enumerable.Select<int, Material>((System.Collections.Generic.IEnumerable<int>) this._selection, (System.Func<int, Material>) (gfxID => this._shape.GetEffect(gfxID, RobotStudio.API.Internal.GfxMaterialFilter.AmbientAlpha | RobotStudio.API.Internal.GfxMaterialFilter.DiffuseAlpha | RobotStudio.API.Internal.GfxMaterialFilter.SpecularAlpha | RobotStudio.API.Internal.GfxMaterialFilter.EmissiveAlpha))));
+    IEnumerable<Material> materials = this._selection.Select(gfxId => this._shape.GetEffect(gfxId, GfxMaterialFilter.Ambient | GfxMaterialFilter.Diffuse | GfxMaterialFilter.Specular | GfxMaterialFilter.Emissive | GfxMaterialFilter.BaseTexture | GfxMaterialFilter.NormalMap | GfxMaterialFilter.SpecularExponent)).Distinct();
+    IEnumerable<Material> alphas = this._selection.Select(gfxId => this._shape.GetEffect(gfxId, GfxMaterialFilter.AmbientAlpha | GfxMaterialFilter.DiffuseAlpha | GfxMaterialFilter.SpecularAlpha | GfxMaterialFilter.EmissiveAlpha)).Distinct();
     // A single shared material is shown as it is, or as a new Material if that one is null. Mixed
     // materials also show a new Material.
-    Material material1 = System.Linq.Enumerable.Count<Material>(materials) != 1 ? new Material() : System.Linq.Enumerable.First<Material>(materials) ?? new Material();
+    Material material = materials.Count() != 1 ? new Material() : materials.First() ?? new Material();
     // Alpha values are read separately from colours. If the selected ids differ only in alpha, the
     // shared colours are still shown, with every alpha set to 255.
-    Material material2 = System.Linq.Enumerable.Count<Material>(alphas) == 1 ? System.Linq.Enumerable.First<Material>(alphas) : (Material) null;
+    Material alphaMaterial = alphas.Count() == 1 ? alphas.First() : null;
 
-    material1.Ambient = System.Drawing.Color.FromArgb((material2 != null ? (int) material2.Ambient.A : 255), material1.Ambient);
+    material.Ambient = System.Drawing.Color.FromArgb(alphaMaterial != null ? alphaMaterial.Ambient.A : 255, material.Ambient);
 
-    material1.Diffuse = System.Drawing.Color.FromArgb((material2 != null ? (int) material2.Diffuse.A : 255), material1.Diffuse);
+    material.Diffuse = System.Drawing.Color.FromArgb(alphaMaterial != null ? alphaMaterial.Diffuse.A : 255, material.Diffuse);
 
-    material1.Specular = System.Drawing.Color.FromArgb((material2 != null ? (int) material2.Specular.A : 255), material1.Specular);
+    material.Specular = System.Drawing.Color.FromArgb(alphaMaterial != null ? alphaMaterial.Specular.A : 255, material.Specular);
 
-    material1.Emissive = System.Drawing.Color.FromArgb((material2 != null ? (int) material2.Emissive.A : 255), material1.Emissive);
+    material.Emissive = System.Drawing.Color.FromArgb(alphaMaterial != null ? alphaMaterial.Emissive.A : 255, material.Emissive);
 
-    this.materialCtrl1.Material = material1;
+    this.materialCtrl1.Material = material;
     // Texture-coordinate tools and textured materials are offered if any selected id has texture
     // coordinates.
-    bool flag = System.Linq.Enumerable.Any<int>((System.Collections.Generic.IEnumerable<int>) this._selection, (System.Func<int, bool>) (gfxID => this._shape.HasTexCoords(gfxID)));
-    this.materialCtrl1.TexCoords = flag;
+    bool hasTexCoords = this._selection.Any(gfxId => this._shape.HasTexCoords(gfxId));
+    this.materialCtrl1.TexCoords = hasTexCoords;
     this.groupBoxSurf.Enabled = true;
-    this.groupBoxTexCoords.Enabled = flag;
-    this.checkBoxRenderBackFaces.CheckState = this.GetCheckState((System.Collections.Generic.IEnumerable<bool?>) System.Linq.Enumerable.Distinct<bool?>(System.Linq.Enumerable.Select<int, bool?>((System.Collections.Generic.IEnumerable<int>) this._selection, (System.Func<int, bool?>) (gfxID => this._shape.GetMeshFlag(gfxID, MeshFlags.RenderBackFaces)))));
+    this.groupBoxTexCoords.Enabled = hasTexCoords;
+    this.checkBoxRenderBackFaces.CheckState = this.GetCheckState(this._selection.Select(gfxId => this._shape.GetMeshFlag(gfxId, MeshFlags.RenderBackFaces)).Distinct());
     this._isUpdating = false;
    }
   }
@@ -467,21 +467,21 @@ namespace RobotStudio.UI.Graphics
   /// Gives Checked or Unchecked only when the distinct flags hold exactly one non-null value. For
   /// example, {true} gives Checked, while {true, false} or {null} gives Indeterminate.
   /// </summary>
-  private CheckState GetCheckState(System.Collections.Generic.IEnumerable<bool?> flags)
+  private CheckState GetCheckState(IEnumerable<bool?> flags)
   {
-   if (System.Linq.Enumerable.Count<bool?>(flags) != 1 || !System.Linq.Enumerable.First<bool?>(flags).HasValue)
+   if (flags.Count() != 1 || !flags.First().HasValue)
     return CheckState.Indeterminate;
-   return System.Linq.Enumerable.First<bool?>(flags).Value ? CheckState.Checked : CheckState.Unchecked;
+   return flags.First().Value ? CheckState.Checked : CheckState.Unchecked;
   }
 
   /// <summary>
   /// Runs the action once for each entry in _selection, including -1 in whole-part mode, then
   /// redraws once at the end. With an empty selection it only redraws.
   /// </summary>
-  private void UpdateShape(System.Action<int> action)
+  private void UpdateShape(Action<int> action)
   {
-   foreach (int selection in this._selection)
-    action(selection);
+   foreach (int gfxId in this._selection)
+    action(gfxId);
    this._gfxView.Redraw(true, false);
   }
 
@@ -489,7 +489,7 @@ namespace RobotStudio.UI.Graphics
   {
    MeshInfo meshInfo = this._shape.GetMeshInfo();
    // Bytes are shown in kilobytes using integer division, so 5000 bytes shows as 4.
-   this.labelMeshInfo.Text = string.Format(GraphicCommandsResource.MeshInfo, (object) meshInfo.NumberOfDetailLevels, (object) meshInfo.NumberOfFaces, (object) meshInfo.NumberOfVertices, (object) (meshInfo.PersistentBytes / 1024));
+   this.labelMeshInfo.Text = string.Format(GraphicCommandsResource.MeshInfo, meshInfo.NumberOfDetailLevels, meshInfo.NumberOfFaces, meshInfo.NumberOfVertices, meshInfo.PersistentBytes / 1024);
   }
 
   protected override void Dispose(bool disposing)
@@ -505,7 +505,7 @@ namespace RobotStudio.UI.Graphics
   /// </summary>
   private void InitializeComponent()
   {
-   this.components = (IContainer) new System.ComponentModel.Container();
+   this.components = new Container();
    ComponentResourceManager resources = new ComponentResourceManager(typeof (AppearanceCtrl));
    this.tabControl1 = new TabControl();
    this.tabPage1 = new TabPage();
@@ -555,170 +555,170 @@ namespace RobotStudio.UI.Graphics
    this.flowLayoutPanel1.SuspendLayout();
    this.flowLayoutPanel2.SuspendLayout();
    this.SuspendLayout();
-   resources.ApplyResources((object) this.tabControl1, "tabControl1");
-   this.tabControl1.Controls.Add((Control) this.tabPage1);
-   this.tabControl1.Controls.Add((Control) this.tabPage2);
+   resources.ApplyResources(this.tabControl1, "tabControl1");
+   this.tabControl1.Controls.Add(this.tabPage1);
+   this.tabControl1.Controls.Add(this.tabPage2);
    this.tabControl1.Name = "tabControl1";
    this.tabControl1.SelectedIndex = 0;
-   this.tabPage1.Controls.Add((Control) this.materialCtrl1);
-   this.tabPage1.Controls.Add((Control) this.btnSaveMaterial);
-   this.tabPage1.Controls.Add((Control) this.btnApplyMaterial);
-   resources.ApplyResources((object) this.tabPage1, "tabPage1");
+   this.tabPage1.Controls.Add(this.materialCtrl1);
+   this.tabPage1.Controls.Add(this.btnSaveMaterial);
+   this.tabPage1.Controls.Add(this.btnApplyMaterial);
+   resources.ApplyResources(this.tabPage1, "tabPage1");
    this.tabPage1.Name = "tabPage1";
    this.tabPage1.UseVisualStyleBackColor = true;
-   resources.ApplyResources((object) this.materialCtrl1, "materialCtrl1");
+   resources.ApplyResources(this.materialCtrl1, "materialCtrl1");
    this.materialCtrl1.Name = "materialCtrl1";
-   this.materialCtrl1.MaterialChanged += new Action<RobotStudio.API.Internal.GfxMaterialFilter>(this.materialCtrl1_MaterialChanged);
-   resources.ApplyResources((object) this.btnSaveMaterial, "btnSaveMaterial");
+   this.materialCtrl1.MaterialChanged += new Action<GfxMaterialFilter>(this.materialCtrl1_MaterialChanged);
+   resources.ApplyResources(this.btnSaveMaterial, "btnSaveMaterial");
    this.btnSaveMaterial.Name = "btnSaveMaterial";
    this.btnSaveMaterial.UseVisualStyleBackColor = true;
    this.btnSaveMaterial.Click += new EventHandler(this.btnSaveMaterial_Click);
-   resources.ApplyResources((object) this.btnApplyMaterial, "btnApplyMaterial");
+   resources.ApplyResources(this.btnApplyMaterial, "btnApplyMaterial");
    this.btnApplyMaterial.Name = "btnApplyMaterial";
    this.btnApplyMaterial.UseVisualStyleBackColor = true;
    this.btnApplyMaterial.Click += new EventHandler(this.btnApplyMaterial_Click);
-   this.tabPage2.Controls.Add((Control) this.groupBoxOptimize);
-   this.tabPage2.Controls.Add((Control) this.groupBoxTexCoords);
-   this.tabPage2.Controls.Add((Control) this.groupBoxSurf);
-   resources.ApplyResources((object) this.tabPage2, "tabPage2");
+   this.tabPage2.Controls.Add(this.groupBoxOptimize);
+   this.tabPage2.Controls.Add(this.groupBoxTexCoords);
+   this.tabPage2.Controls.Add(this.groupBoxSurf);
+   resources.ApplyResources(this.tabPage2, "tabPage2");
    this.tabPage2.Name = "tabPage2";
    this.tabPage2.UseVisualStyleBackColor = true;
-   resources.ApplyResources((object) this.groupBoxOptimize, "groupBoxOptimize");
-   this.groupBoxOptimize.Controls.Add((Control) this.labelMeshInfo);
-   this.groupBoxOptimize.Controls.Add((Control) this.checkKeepWireframe);
-   this.groupBoxOptimize.Controls.Add((Control) this.checkKeepTexCoords);
-   this.groupBoxOptimize.Controls.Add((Control) this.checkMergeVertices);
-   this.groupBoxOptimize.Controls.Add((Control) this.buttonOptimizeGfx);
+   resources.ApplyResources(this.groupBoxOptimize, "groupBoxOptimize");
+   this.groupBoxOptimize.Controls.Add(this.labelMeshInfo);
+   this.groupBoxOptimize.Controls.Add(this.checkKeepWireframe);
+   this.groupBoxOptimize.Controls.Add(this.checkKeepTexCoords);
+   this.groupBoxOptimize.Controls.Add(this.checkMergeVertices);
+   this.groupBoxOptimize.Controls.Add(this.buttonOptimizeGfx);
    this.groupBoxOptimize.Name = "groupBoxOptimize";
    this.groupBoxOptimize.TabStop = false;
-   resources.ApplyResources((object) this.labelMeshInfo, "labelMeshInfo");
+   resources.ApplyResources(this.labelMeshInfo, "labelMeshInfo");
    this.labelMeshInfo.Name = "labelMeshInfo";
-   resources.ApplyResources((object) this.checkKeepWireframe, "checkKeepWireframe");
+   resources.ApplyResources(this.checkKeepWireframe, "checkKeepWireframe");
    this.checkKeepWireframe.Name = "checkKeepWireframe";
    this.checkKeepWireframe.UseVisualStyleBackColor = true;
-   resources.ApplyResources((object) this.checkKeepTexCoords, "checkKeepTexCoords");
+   resources.ApplyResources(this.checkKeepTexCoords, "checkKeepTexCoords");
    this.checkKeepTexCoords.Name = "checkKeepTexCoords";
    this.checkKeepTexCoords.UseVisualStyleBackColor = true;
    this.checkKeepTexCoords.CheckedChanged += new EventHandler(this.checkKeepTexCoords_CheckedChanged);
-   resources.ApplyResources((object) this.checkMergeVertices, "checkMergeVertices");
+   resources.ApplyResources(this.checkMergeVertices, "checkMergeVertices");
    this.checkMergeVertices.Checked = true;
    this.checkMergeVertices.CheckState = CheckState.Checked;
    this.checkMergeVertices.Name = "checkMergeVertices";
    this.checkMergeVertices.UseVisualStyleBackColor = true;
    this.checkMergeVertices.CheckedChanged += new EventHandler(this.checkMergeVertices_CheckedChanged);
-   resources.ApplyResources((object) this.buttonOptimizeGfx, "buttonOptimizeGfx");
+   resources.ApplyResources(this.buttonOptimizeGfx, "buttonOptimizeGfx");
    this.buttonOptimizeGfx.Name = "buttonOptimizeGfx";
    this.buttonOptimizeGfx.UseVisualStyleBackColor = true;
    this.buttonOptimizeGfx.Click += new EventHandler(this.buttonOptimizeGfx_Click);
-   resources.ApplyResources((object) this.groupBoxTexCoords, "groupBoxTexCoords");
-   this.groupBoxTexCoords.Controls.Add((Control) this.label11);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnShiftR);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnShiftL);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnShrink);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnStretch);
-   this.groupBoxTexCoords.Controls.Add((Control) this.checkV);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnFlip);
-   this.groupBoxTexCoords.Controls.Add((Control) this.checkU);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnSwap);
-   this.groupBoxTexCoords.Controls.Add((Control) this.btnNormalize);
+   resources.ApplyResources(this.groupBoxTexCoords, "groupBoxTexCoords");
+   this.groupBoxTexCoords.Controls.Add(this.label11);
+   this.groupBoxTexCoords.Controls.Add(this.btnShiftR);
+   this.groupBoxTexCoords.Controls.Add(this.btnShiftL);
+   this.groupBoxTexCoords.Controls.Add(this.btnShrink);
+   this.groupBoxTexCoords.Controls.Add(this.btnStretch);
+   this.groupBoxTexCoords.Controls.Add(this.checkV);
+   this.groupBoxTexCoords.Controls.Add(this.btnFlip);
+   this.groupBoxTexCoords.Controls.Add(this.checkU);
+   this.groupBoxTexCoords.Controls.Add(this.btnSwap);
+   this.groupBoxTexCoords.Controls.Add(this.btnNormalize);
    this.groupBoxTexCoords.Name = "groupBoxTexCoords";
    this.groupBoxTexCoords.TabStop = false;
-   resources.ApplyResources((object) this.label11, "label11");
+   resources.ApplyResources(this.label11, "label11");
    this.label11.Name = "label11";
-   resources.ApplyResources((object) this.btnShiftR, "btnShiftR");
+   resources.ApplyResources(this.btnShiftR, "btnShiftR");
    this.btnShiftR.Name = "btnShiftR";
    this.btnShiftR.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.btnShiftL, "btnShiftL");
+   resources.ApplyResources(this.btnShiftL, "btnShiftL");
    this.btnShiftL.Name = "btnShiftL";
    this.btnShiftL.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.btnShrink, "btnShrink");
+   resources.ApplyResources(this.btnShrink, "btnShrink");
    this.btnShrink.Name = "btnShrink";
    this.btnShrink.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.btnStretch, "btnStretch");
+   resources.ApplyResources(this.btnStretch, "btnStretch");
    this.btnStretch.Name = "btnStretch";
    this.btnStretch.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.checkV, "checkV");
+   resources.ApplyResources(this.checkV, "checkV");
    this.checkV.Checked = true;
    this.checkV.CheckState = CheckState.Checked;
    this.checkV.Name = "checkV";
    this.checkV.CheckedChanged += new EventHandler(this.checkUV_CheckedChanged);
-   resources.ApplyResources((object) this.btnFlip, "btnFlip");
+   resources.ApplyResources(this.btnFlip, "btnFlip");
    this.btnFlip.Name = "btnFlip";
    this.btnFlip.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.checkU, "checkU");
+   resources.ApplyResources(this.checkU, "checkU");
    this.checkU.Checked = true;
    this.checkU.CheckState = CheckState.Checked;
    this.checkU.Name = "checkU";
    this.checkU.CheckedChanged += new EventHandler(this.checkUV_CheckedChanged);
-   resources.ApplyResources((object) this.btnSwap, "btnSwap");
+   resources.ApplyResources(this.btnSwap, "btnSwap");
    this.btnSwap.Name = "btnSwap";
    this.btnSwap.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.btnNormalize, "btnNormalize");
+   resources.ApplyResources(this.btnNormalize, "btnNormalize");
    this.btnNormalize.Name = "btnNormalize";
    this.btnNormalize.Click += new EventHandler(this.btnTexCoords_Click);
-   resources.ApplyResources((object) this.groupBoxSurf, "groupBoxSurf");
-   this.groupBoxSurf.Controls.Add((Control) this.buttonGenerateNormals);
-   this.groupBoxSurf.Controls.Add((Control) this.buttonInvert);
-   this.groupBoxSurf.Controls.Add((Control) this.checkBoxRenderBackFaces);
+   resources.ApplyResources(this.groupBoxSurf, "groupBoxSurf");
+   this.groupBoxSurf.Controls.Add(this.buttonGenerateNormals);
+   this.groupBoxSurf.Controls.Add(this.buttonInvert);
+   this.groupBoxSurf.Controls.Add(this.checkBoxRenderBackFaces);
    this.groupBoxSurf.Name = "groupBoxSurf";
    this.groupBoxSurf.TabStop = false;
-   resources.ApplyResources((object) this.buttonGenerateNormals, "buttonGenerateNormals");
+   resources.ApplyResources(this.buttonGenerateNormals, "buttonGenerateNormals");
    this.buttonGenerateNormals.Name = "buttonGenerateNormals";
    this.buttonGenerateNormals.UseVisualStyleBackColor = true;
    this.buttonGenerateNormals.Click += new EventHandler(this.buttonGenerateNormals_Click);
-   resources.ApplyResources((object) this.buttonInvert, "buttonInvert");
+   resources.ApplyResources(this.buttonInvert, "buttonInvert");
    this.buttonInvert.Name = "buttonInvert";
    this.buttonInvert.UseVisualStyleBackColor = true;
    this.buttonInvert.Click += new EventHandler(this.buttonInvert_Click);
-   resources.ApplyResources((object) this.checkBoxRenderBackFaces, "checkBoxRenderBackFaces");
+   resources.ApplyResources(this.checkBoxRenderBackFaces, "checkBoxRenderBackFaces");
    this.checkBoxRenderBackFaces.Name = "checkBoxRenderBackFaces";
    this.checkBoxRenderBackFaces.UseVisualStyleBackColor = true;
    this.checkBoxRenderBackFaces.CheckedChanged += new EventHandler(this.checkBoxRenderBackFaces_CheckedChanged);
-   resources.ApplyResources((object) this.panelGfx, "panelGfx");
+   resources.ApplyResources(this.panelGfx, "panelGfx");
    this.panelGfx.Name = "panelGfx";
-   resources.ApplyResources((object) this.flowLayoutPanel1, "flowLayoutPanel1");
-   this.flowLayoutPanel1.Controls.Add((Control) this.label13);
-   this.flowLayoutPanel1.Controls.Add((Control) this.radioAll);
-   this.flowLayoutPanel1.Controls.Add((Control) this.radioBody);
-   this.flowLayoutPanel1.Controls.Add((Control) this.radioFace);
+   resources.ApplyResources(this.flowLayoutPanel1, "flowLayoutPanel1");
+   this.flowLayoutPanel1.Controls.Add(this.label13);
+   this.flowLayoutPanel1.Controls.Add(this.radioAll);
+   this.flowLayoutPanel1.Controls.Add(this.radioBody);
+   this.flowLayoutPanel1.Controls.Add(this.radioFace);
    this.flowLayoutPanel1.Name = "flowLayoutPanel1";
-   resources.ApplyResources((object) this.label13, "label13");
+   resources.ApplyResources(this.label13, "label13");
    this.label13.Name = "label13";
-   resources.ApplyResources((object) this.radioAll, "radioAll");
+   resources.ApplyResources(this.radioAll, "radioAll");
    this.radioAll.Name = "radioAll";
    this.radioAll.UseVisualStyleBackColor = true;
    this.radioAll.CheckedChanged += new EventHandler(this.radioSelMode_CheckedChanged);
-   resources.ApplyResources((object) this.radioBody, "radioBody");
+   resources.ApplyResources(this.radioBody, "radioBody");
    this.radioBody.Name = "radioBody";
    this.radioBody.TabStop = true;
    this.radioBody.UseVisualStyleBackColor = true;
    this.radioBody.CheckedChanged += new EventHandler(this.radioSelMode_CheckedChanged);
-   resources.ApplyResources((object) this.radioFace, "radioFace");
+   resources.ApplyResources(this.radioFace, "radioFace");
    this.radioFace.Name = "radioFace";
    this.radioFace.TabStop = true;
    this.radioFace.UseVisualStyleBackColor = true;
    this.radioFace.CheckedChanged += new EventHandler(this.radioSelMode_CheckedChanged);
-   resources.ApplyResources((object) this.flowLayoutPanel2, "flowLayoutPanel2");
-   this.flowLayoutPanel2.Controls.Add((Control) this.label14);
-   this.flowLayoutPanel2.Controls.Add((Control) this.checkAdvLighting);
-   this.flowLayoutPanel2.Controls.Add((Control) this.checkBoxHighLightBackFaces);
+   resources.ApplyResources(this.flowLayoutPanel2, "flowLayoutPanel2");
+   this.flowLayoutPanel2.Controls.Add(this.label14);
+   this.flowLayoutPanel2.Controls.Add(this.checkAdvLighting);
+   this.flowLayoutPanel2.Controls.Add(this.checkBoxHighLightBackFaces);
    this.flowLayoutPanel2.Name = "flowLayoutPanel2";
-   resources.ApplyResources((object) this.label14, "label14");
+   resources.ApplyResources(this.label14, "label14");
    this.label14.Name = "label14";
-   resources.ApplyResources((object) this.checkAdvLighting, "checkAdvLighting");
+   resources.ApplyResources(this.checkAdvLighting, "checkAdvLighting");
    this.checkAdvLighting.Name = "checkAdvLighting";
    this.checkAdvLighting.UseVisualStyleBackColor = true;
    this.checkAdvLighting.CheckedChanged += new EventHandler(this.checkAdvLighting_CheckedChanged);
-   resources.ApplyResources((object) this.checkBoxHighLightBackFaces, "checkBoxHighLightBackFaces");
+   resources.ApplyResources(this.checkBoxHighLightBackFaces, "checkBoxHighLightBackFaces");
    this.checkBoxHighLightBackFaces.Name = "checkBoxHighLightBackFaces";
    this.checkBoxHighLightBackFaces.UseVisualStyleBackColor = true;
    this.checkBoxHighLightBackFaces.CheckedChanged += new EventHandler(this.checkBoxHighLightBackFaces_CheckedChanged);
-   resources.ApplyResources((object) this, "$this");
+   resources.ApplyResources(this, "$this");
    this.AutoScaleMode = AutoScaleMode.Font;
-   this.Controls.Add((Control) this.flowLayoutPanel2);
-   this.Controls.Add((Control) this.flowLayoutPanel1);
-   this.Controls.Add((Control) this.panelGfx);
-   this.Controls.Add((Control) this.tabControl1);
+   this.Controls.Add(this.flowLayoutPanel2);
+   this.Controls.Add(this.flowLayoutPanel1);
+   this.Controls.Add(this.panelGfx);
+   this.Controls.Add(this.tabControl1);
    this.Name = "AppearanceCtrl";
    this.tabControl1.ResumeLayout(false);
    this.tabPage1.ResumeLayout(false);

@@ -16,8 +16,8 @@ namespace RobotStudio.UI.Graphics
 
 		private static void RegisterCommand(string id)
 		{
-			((CommandBarButton)CommandBarButton.FromID(id)).UpdateCommandUI+=new UpdateCommandUIEventHandler(cmd_UpdateCommandUI); 
-			((CommandBarButton)CommandBarButton.FromID(id)).ExecuteCommand+=new ExecuteCommandEventHandler(cmd_ExecuteCommand);
+			CommandBarButton.FromID(id).UpdateCommandUI+=new UpdateCommandUIEventHandler(cmd_UpdateCommandUI); 
+			CommandBarButton.FromID(id).ExecuteCommand+=new ExecuteCommandEventHandler(cmd_ExecuteCommand);
 		}
 
 		private static void cmd_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)
@@ -60,8 +60,6 @@ namespace RobotStudio.UI.Graphics
 
 		private static void cmd_ExecuteCommand(object sender, ExecuteCommandEventArgs e)
 		{
-			Station station = Station.ActiveStation;		
-			
 			switch(e.Id)
 			{
 				case "RemoveGeometry":

@@ -56,7 +56,7 @@ namespace RobotStudio.UI.Graphics
             var command = CommandBarButton.FromID(obj.Id);
             if (command != null)
             {
-                var t = command.ExecuteAsync(ExecuteCommandReason.Normal);
+                command.ExecuteAsync(ExecuteCommandReason.Normal);
                 UIEnvironment_Idle(null, EventArgs.Empty);
             }
         }

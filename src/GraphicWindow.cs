@@ -84,8 +84,7 @@ namespace RobotStudio.UI.Graphics
             GraphicControl.RootObject = m_Project;
 
             // Caption
-            String Caption = GraphicCommandsResource.GraphicView;
-            this.Caption = Caption + ++m_nViewCounter;
+            this.Caption = GraphicCommandsResource.GraphicView + ++m_nViewCounter;
             UpdateCaptionFromProjectName(m_Project.Name);
 
             //Subscribe to events
@@ -284,7 +283,7 @@ namespace RobotStudio.UI.Graphics
 
         private void SubscribeTo(string cmdId)
         {
-            CommandBarButton cmd = (ABB.Robotics.RobotStudio.Environment.CommandBarButton)CommandBarButton.FromID(cmdId);
+            CommandBarButton cmd = CommandBarButton.FromID(cmdId);
             cmd.UpdateCommandUI += this.cmd_UpdateCommandUI;
             cmd.ExecuteCommand += this.cmd_ExecuteCommand;
             m_Commands.Add(cmd);
@@ -433,8 +432,7 @@ namespace RobotStudio.UI.Graphics
             {
                 if (gc.Picker == null) return false;
 
-                bool active = true;
-                active = (gc.Picker.SelectionMode & SelectionModes.Edge) != 0 ||
+                bool active = (gc.Picker.SelectionMode & SelectionModes.Edge) != 0 ||
                          (gc.Picker.SelectionMode & SelectionModes.Entity) != 0 ||
                          (gc.Picker.SelectionMode & SelectionModes.Surface) != 0 ||
                          gc.Picker.SelectionMode == SelectionModes.Path ||
@@ -450,7 +448,6 @@ namespace RobotStudio.UI.Graphics
                 case "ViewFreehandModeMove":
                     isChecked = current == FreehandMode.Move;
                     GraphicComponent cmp = Project.ActiveProject == null ? null : Selection.SelectedObjects.SingleSelectedObject as GraphicComponent;
-                    Station stn = Station.ActiveStation;
                     if (active && (cmp == null ||
                         cmp.IsLibraryChild() ||
                         cmp.IsMechanismChild()))
@@ -464,7 +461,6 @@ namespace RobotStudio.UI.Graphics
                     isChecked = current == FreehandMode.Rotate;
                     
                     GraphicComponent cmp2 = Project.ActiveProject == null ? null : Selection.SelectedObjects.SingleSelectedObject as GraphicComponent;
-                    Station stn2 = Station.ActiveStation;
                     if (active && (cmp2 == null ||
                         cmp2.IsLibraryChild() ||
                         cmp2.IsMechanismChild()))

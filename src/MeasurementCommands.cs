@@ -32,16 +32,16 @@ namespace RobotStudio.UI.Graphics
 		{
 			m_Ruler = Win32.LoadCursor("Ruler.cur");
 
-			((CommandBarButton)CommandBarButton.FromID("MeasurePointToPoint")).UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasurePointToPoint")).ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureObjectToObject")).UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureObjectToObject")).ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureAngle")).UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;;
-			((CommandBarButton)CommandBarButton.FromID("MeasureAngle")).ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;;
-			((CommandBarButton)CommandBarButton.FromID("MeasureCircle")).UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureCircle")).ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureSticky")).UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
-			((CommandBarButton)CommandBarButton.FromID("MeasureSticky")).ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
+			CommandBarButton.FromID("MeasurePointToPoint").UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
+			CommandBarButton.FromID("MeasurePointToPoint").ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
+			CommandBarButton.FromID("MeasureObjectToObject").UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
+			CommandBarButton.FromID("MeasureObjectToObject").ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
+			CommandBarButton.FromID("MeasureAngle").UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;;
+			CommandBarButton.FromID("MeasureAngle").ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;;
+			CommandBarButton.FromID("MeasureCircle").UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
+			CommandBarButton.FromID("MeasureCircle").ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
+			CommandBarButton.FromID("MeasureSticky").UpdateCommandUI +=new UpdateCommandUIEventHandler(UpdateCommandUI) ;
+			CommandBarButton.FromID("MeasureSticky").ExecuteCommand +=new ExecuteCommandEventHandler(ExecuteCommand) ;
             
 			GraphicPicker.GraphicPick += new GraphicPickEventHandler(GraphicPicker_GraphicPick);
 			m_ActiveGC = GraphicControl.ActiveGraphicControl;

@@ -19,10 +19,10 @@ namespace RobotStudio.UI.Graphics
 	{
 		public static void Register()
 		{
-            ((CommandBarButton)CommandBarButton.FromID("ViewPickingEnabled")).UpdateCommandUI +=new UpdateCommandUIEventHandler(PickingEnabled_UpdateCommandUI);
-            ((CommandBarButton)CommandBarButton.FromID("ViewPickingEnabled")).ExecuteCommand +=new ExecuteCommandEventHandler(PickingEnabled_ExecuteCommand);
-            ((CommandBarButton)CommandBarButton.FromID("ModifyDetectable")).UpdateCommandUI +=new UpdateCommandUIEventHandler(PickingEnabled_UpdateCommandUI);
-            ((CommandBarButton)CommandBarButton.FromID("ModifyDetectable")).ExecuteCommand +=new ExecuteCommandEventHandler(PickingEnabled_ExecuteCommand);
+            CommandBarButton.FromID("ViewPickingEnabled").UpdateCommandUI +=new UpdateCommandUIEventHandler(PickingEnabled_UpdateCommandUI);
+            CommandBarButton.FromID("ViewPickingEnabled").ExecuteCommand +=new ExecuteCommandEventHandler(PickingEnabled_ExecuteCommand);
+            CommandBarButton.FromID("ModifyDetectable").UpdateCommandUI +=new UpdateCommandUIEventHandler(PickingEnabled_UpdateCommandUI);
+            CommandBarButton.FromID("ModifyDetectable").ExecuteCommand +=new ExecuteCommandEventHandler(PickingEnabled_ExecuteCommand);
         }
 	
 		private static void PickingEnabled_UpdateCommandUI(object sender, UpdateCommandUIEventArgs e)
@@ -61,14 +61,14 @@ namespace RobotStudio.UI.Graphics
 			}	
 		}
 		
-		private static void SetDetectableRec(GraphicComponent gc,bool flag)
+		private static void SetDetectableRec(GraphicComponent gc,bool detectable)
 		{
-			gc.Detectable = flag;
+			gc.Detectable = detectable;
 			if(gc is IHasGraphicComponents)
 			{
-				foreach(GraphicComponent gc1 in ((IHasGraphicComponents)gc).GraphicComponents)
+				foreach(GraphicComponent child in ((IHasGraphicComponents)gc).GraphicComponents)
 				{
-					SetDetectableRec(gc1,flag);
+					SetDetectableRec(child,detectable);
 				}
 			}
 		}

@@ -215,22 +215,22 @@ namespace RobotStudio.UI.Graphics.VR
           // Turning by i extra quarter turns brings face i onto the y=_uiSize plane, so one plane
           // test serves every face.
           var matUrot = new Matrix4(new Vector3(0, 0, -1), _uiRotation + System.Math.PI * i / 2);
-          var uiMatrix2 = _session.LeftController.Transform * matUrot;
+          var worldFromFace = _session.LeftController.Transform * matUrot;
           // Expresses the right controller's pose in face i's frame.
-          var worldFromController = uiMatrix2.InverseRigid() * _session.RightController.Transform;
+          var faceFromController = worldFromFace.InverseRigid() * _session.RightController.Transform;
 
-          var pointInController = worldFromController.MultiplyPoint(OpenVrSession.RelativePointerPosition);
-          var pointerDir = worldFromController.MultiplyVector(OpenVrSession.RelativePointerDirection);
-          var target = pointInController + pointerDir * _pointerUiDist;
+          var pointInFace = faceFromController.MultiplyPoint(OpenVrSession.RelativePointerPosition);
+          var pointerDir = faceFromController.MultiplyVector(OpenVrSession.RelativePointerDirection);
+          var target = pointInFace + pointerDir * _pointerUiDist;
           // A pointer tip already below the face plane, inside or behind it, cannot hit face i.
-          if (pointInController.y < _uiSize)
+          if (pointInFace.y < _uiSize)
             continue;
 
           var plane = new Plane(-Vector3.YVector, _uiSize);
           Vector3 result;
-          if (plane.Intersect(pointInController, target, out result))
+          if (plane.Intersect(pointInFace, target, out result))
           {
-            var worldPos = uiMatrix2.MultiplyPoint(result);
+            var worldPos = worldFromFace.MultiplyPoint(result);
             // Scaling by 1/_uiSize maps the face onto -1..1 in x and z.
             result *= 1/_uiSize;
 

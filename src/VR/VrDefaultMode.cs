@@ -21,15 +21,15 @@ namespace RobotStudio.UI.Graphics.VR
         public VrDefaultMode()
         {
             //Find all Sensors in the station
-            var ss = ABB.Robotics.RobotStudio.Stations.Station.ActiveStation;
-            var smarts = ss.FindGraphicComponentsByType(typeof(ABB.Robotics.RobotStudio.Stations.SmartComponent))
+            var station = ABB.Robotics.RobotStudio.Stations.Station.ActiveStation;
+            var smarts = station.FindGraphicComponentsByType(typeof(ABB.Robotics.RobotStudio.Stations.SmartComponent))
                 .OfType<ABB.Robotics.RobotStudio.Stations.SmartComponent>()
                 .Where(s => s.CodeBehindLocation == "RobotStudio.Services.Modeling.BuiltIn.GraphicSwitch,RobotStudio.Services.Modeling").ToList();
 
-            foreach (var ii in smarts)
+            foreach (var smart in smarts)
             {
-                var part = ii.Properties["PartLow"]?.Value as ABB.Robotics.RobotStudio.Stations.Part;
-                var signal = ii.IOSignals["Input"];
+                var part = smart.Properties["PartLow"]?.Value as ABB.Robotics.RobotStudio.Stations.Part;
+                var signal = smart.IOSignals["Input"];
                 if (part != null && signal != null)
                     _sensorParts.Add(new SensorPart { Part = part, Signal = signal });
 
@@ -83,11 +83,11 @@ namespace RobotStudio.UI.Graphics.VR
             var size = new Vector3(.02, .02, .02);
             var rel = RobotStudio.Services.Graphics.OpenVrSession.RelativePointerPosition;
             var bb = new BoundingBox(rel - size, rel + size);
-            foreach (var ii in _sensorParts)
+            foreach (var sensor in _sensorParts)
             {
-                ABB.Robotics.RobotStudio.Stations.IntersectionType test = ii.Part.IntersectVolume(bb, tm);
+                ABB.Robotics.RobotStudio.Stations.IntersectionType test = sensor.Part.IntersectVolume(bb, tm);
                 if (test != ABB.Robotics.RobotStudio.Stations.IntersectionType.None)
-                    return ii;
+                    return sensor;
             }
             return null;
         }

@@ -63,8 +63,8 @@ namespace RobotStudio.UI.Graphics.VR
     /// </summary>
     public virtual Vector3? GetDrawingPoint(VrSession session)
     {
-      var pointInController = session.RightController.Transform.MultiplyPoint(OpenVrSession.RelativePointerPosition);            
-      return pointInController;
+      var pointInWorld = session.RightController.Transform.MultiplyPoint(OpenVrSession.RelativePointerPosition);            
+      return pointInWorld;
     }
   }
 }

@@ -187,8 +187,8 @@ namespace RobotStudio.UI.Graphics.VR
       UndoContext.AppendToUndoStep("VR LinJog");
       try
       {
-        var v1 = session.RightController.Transform * _offset;
-        v1.CleanRigid();
+        var toolTarget = session.RightController.Transform * _offset;
+        toolTarget.CleanRigid();
 
         // Starts as true, so a throwing solver leaves nothing applied; only the haptic pulse
         // signals the failure.
@@ -196,7 +196,7 @@ namespace RobotStudio.UI.Graphics.VR
         double[] rvals = null;
         try
         {
-          rvals = _kinSolver.KinInverse(_linJogMechanism.GetJointValues(), v1, out error);
+          rvals = _kinSolver.KinInverse(_linJogMechanism.GetJointValues(), toolTarget, out error);
         }
         catch
         {

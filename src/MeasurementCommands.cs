@@ -262,7 +262,7 @@ namespace RobotStudio.UI.Graphics
 						}
 						catch(Exception ex)
 						{
-							Logger.AddMessage((LogMessage)new ExceptionLogMessage(GraphicCommandsResource.MEASURE_FAILED,ex));
+							Logger.AddMessage(new ExceptionLogMessage(GraphicCommandsResource.MEASURE_FAILED,ex));
 						}
 						Init();
 					}

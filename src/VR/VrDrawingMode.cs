@@ -63,8 +63,7 @@ namespace RobotStudio.UI.Graphics.VR
     /// </summary>
     public virtual Vector3? GetDrawingPoint(VrSession session)
     {
-      var pointInWorld = session.RightController.Transform.MultiplyPoint(OpenVrSession.RelativePointerPosition);            
-      return pointInWorld;
+      return session.RightController.Transform.MultiplyPoint(OpenVrSession.RelativePointerPosition);
     }
   }
 }
